@@ -1,0 +1,300 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Web;
+
+namespace A
+{
+	/// <summary>
+	/// Dialog used to enter a class ID.
+	/// </summary>
+	public partial class EB : Form
+	{
+		private string extraInfo;
+		private int messageId;
+		private string detail;
+		private System.Windows.Forms.Label captionLabel;
+		private System.Windows.Forms.Button sendButton;
+		private System.Windows.Forms.TextBox classIdTextBox;
+		private System.Windows.Forms.Button okButton;
+		private System.Windows.Forms.Label infoLabel;
+		private System.Windows.Forms.Label titleLabel;
+		private System.Windows.Forms.Label descriptionLabel;
+		private System.Windows.Forms.LinkLabel termsLink;
+		private System.Windows.Forms.Label noteLabel;
+		private System.Windows.Forms.PictureBox logoPictureBox;
+		private System.ComponentModel.Container components;
+
+		public EB()
+		{
+			//
+			// Required for Windows Form Designer support
+			//
+			InitializeComponent();
+		}
+
+		public int MessageId
+		{
+			set
+			{
+				messageId = value;
+			}
+		}
+
+		public string Detail
+		{
+			set
+			{
+				detail = value;
+			}
+		}
+
+		public System.Drawing.Icon DialogIcon
+		{
+			set
+			{
+				// Null keeps the logo loaded by the designer.
+				if (value != null)
+				{
+					logoPictureBox.Image = value.ToBitmap();
+				}
+			}
+		}
+
+		public bool UseAlternateDescription
+		{
+			set
+			{
+				// Only true changes the text. False leaves the description that is already shown.
+				if (value)
+				{
+					descriptionLabel.Text = MB.CA(IE.CA(1519));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if (components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EB));
+			this.captionLabel = new System.Windows.Forms.Label();
+			this.sendButton = new System.Windows.Forms.Button();
+			this.classIdTextBox = new System.Windows.Forms.TextBox();
+			this.okButton = new System.Windows.Forms.Button();
+			this.infoLabel = new System.Windows.Forms.Label();
+			this.titleLabel = new System.Windows.Forms.Label();
+			this.descriptionLabel = new System.Windows.Forms.Label();
+			this.termsLink = new System.Windows.Forms.LinkLabel();
+			this.noteLabel = new System.Windows.Forms.Label();
+			this.logoPictureBox = new System.Windows.Forms.PictureBox();
+			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
+			this.SuspendLayout();
+
+			resources.ApplyResources(this.captionLabel, IE.CA(362));
+			this.captionLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.captionLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.captionLabel.Name = IE.CA(362);
+
+			resources.ApplyResources(this.sendButton, IE.CA(17287));
+			this.sendButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.sendButton.Name = IE.CA(17287);
+			this.sendButton.Click += new System.EventHandler(this.SendButton_Click);
+
+			resources.ApplyResources(this.classIdTextBox, IE.CA(17268));
+			this.classIdTextBox.Name = IE.CA(17268);
+			this.classIdTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ClassIdTextBox_Validating);
+
+			resources.ApplyResources(this.okButton, IE.CA(17245));
+			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.okButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.okButton.Name = IE.CA(17245);
+
+			resources.ApplyResources(this.infoLabel, IE.CA(349));
+			this.infoLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.infoLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.infoLabel.Name = IE.CA(349);
+
+			resources.ApplyResources(this.titleLabel, IE.CA(409));
+			this.titleLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.titleLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.titleLabel.Name = IE.CA(409);
+			this.titleLabel.Click += new System.EventHandler(this.TitleLabel_Click);
+
+			resources.ApplyResources(this.descriptionLabel, IE.CA(17187));
+			this.descriptionLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.descriptionLabel.ForeColor = System.Drawing.Color.Brown;
+			this.descriptionLabel.Name = IE.CA(17187);
+
+			resources.ApplyResources(this.termsLink, IE.CA(17300));
+			this.termsLink.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
+			this.termsLink.LinkColor = System.Drawing.SystemColors.HotTrack;
+			this.termsLink.Name = IE.CA(17300);
+			this.termsLink.TabStop = true;
+			this.termsLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TermsLink_LinkClicked);
+
+			resources.ApplyResources(this.noteLabel, IE.CA(375));
+			this.noteLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.noteLabel.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.noteLabel.Name = IE.CA(375);
+
+			this.logoPictureBox.Image = UD.BeeLogo48_48;
+			resources.ApplyResources(this.logoPictureBox, IE.CA(17501));
+			this.logoPictureBox.Name = IE.CA(17501);
+			this.logoPictureBox.TabStop = false;
+
+			this.AcceptButton = this.okButton;
+			resources.ApplyResources(this, IE.CA(284));
+			this.BackColor = System.Drawing.SystemColors.Control;
+			this.ControlBox = false;
+			this.Controls.Add(this.logoPictureBox);
+			this.Controls.Add(this.noteLabel);
+			this.Controls.Add(this.termsLink);
+			this.Controls.Add(this.captionLabel);
+			this.Controls.Add(this.sendButton);
+			this.Controls.Add(this.classIdTextBox);
+			this.Controls.Add(this.okButton);
+			this.Controls.Add(this.infoLabel);
+			this.Controls.Add(this.titleLabel);
+			this.Controls.Add(this.descriptionLabel);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = IE.CA(17520);
+			this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
+			this.TopMost = true;
+			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).EndInit();
+			this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+        #endregion
+
+        /// <summary>
+        /// Get the class ID.
+        /// </summary>
+        public string ClassId
+		{
+			get
+			{
+				// Holds the trimmed text once the box's Validating handler has run.
+				return classIdTextBox.Text;
+			}
+		}
+
+		public string ExtraInfo
+		{
+			set
+			{
+				extraInfo = value;
+			}
+		}
+
+		public string Title
+		{
+			set
+			{
+				this.Text = value;
+				// Caption and label get the same text. TitleLabel_Click passes the label text on
+				// with messageId.
+				titleLabel.Text = value;
+			}
+		}
+
+		/// <summary>
+		/// Validate the fields.
+		/// </summary>
+		/// <returns>True if input is valid.</returns>
+		private bool IsInputValid()
+		{
+			int ignore;
+			return this.CA(out ignore, 0);
+		}
+
+		/// <summary>
+		/// Send button event handler.
+		/// </summary>
+		/// <param name="sender">Sender.</param>
+		/// <param name="e">Container with event arguments.</param>
+		private void SendButton_Click(object sender, System.EventArgs e)
+		{
+			if (this.IsInputValid())
+			{
+				IB.CA(this, this.titleLabel.Text, this.messageId, this.detail);
+			}
+			else
+			{
+				// Invalid input only warns and leaves the dialog open for correction.
+				MessageBox.Show(this, MB.CA(IE.CA(1938)), MB.CA(IE.CA(1961)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+		}
+
+		/// <summary>
+		/// Event handler for a click on the title label.
+		/// </summary>
+		/// <param name="sender">Sender.</param>
+		/// <param name="e">Event arguments.</param>
+		private void TitleLabel_Click(object sender, System.EventArgs e)
+		{
+			MB.CA(this.messageId, this.titleLabel.Text);
+		}
+
+		/// <summary>
+		/// Event handler for terms links.
+		/// </summary>
+		/// <param name="sender">Sender.</param>
+		/// <param name="e">Event args.</param>
+		private void TermsLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		{
+			// The terms action runs only after the user confirms with Yes.
+			if (DialogResult.Yes == MessageBox.Show(this, MB.CA(IE.CA(1108)), MB.CA(IE.CA(1133)), MessageBoxButtons.YesNo))
+			{
+                IB.ju(this.messageId);
+			}
+		}
+
+		/// <summary>
+		/// Validating event handler for class ID text box.
+		/// </summary>
+		/// <param name="sender">Sender.</param>
+		/// <param name="e">Event arguments.</param>
+		private void ClassIdTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			// trim off extraneous space chars
+			this.classIdTextBox.Text = this.classIdTextBox.Text.Trim();
+			//check for junk
+			string s = this.classIdTextBox.Text;
+			foreach (char c in s)
+			{
+				// Trimming runs first, so outer spaces are removed rather than rejected. Inner
+				// spaces, or any character besides a letter, digit or dash, cancel validation and
+				// keep focus in the box. An empty code passes.
+				if (!(Char.IsLetterOrDigit(c) || c == '-'))
+				{
+					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(927)), MB.CA(IE.CA(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					e.Cancel = true;
+					// One bad character is enough, and stopping here shows the warning only once.
+					break;
+				}
+			}
+		}
+	}
+}
