@@ -1,15 +1,5 @@
 namespace A {
 
-    public enum AB : int {
-        CA = 0,
-        AA = 1,
-        OA = 2,
-        IA = 3,
-        NA = 4,
-        JA = 5,
-        TA = 6,
-    }
-
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.18408")]
     public delegate void AU(object sender, OU e);
 
@@ -39,11 +29,6 @@ namespace A {
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.18408")]
     public delegate void PD(object sender, CU e);
-
-    public enum PU : int {
-        CA = 0,
-        AA = 1,
-    }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.18408")]
     public delegate void QU(object sender, XU e);

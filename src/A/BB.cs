@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -217,17 +218,17 @@ namespace A
 
         private void myTitle_Click(object sender, System.EventArgs e)
         {
-            MB.CA(this.myFormID, this.myTitle.Text);
+            MessageBoxHelper.ShowMachineIdDialog(this.myFormID, this.myTitle.Text);
         }
 
         /// <summary>
-        /// IB.ju runs only after the user answers Yes.
+        /// MessageBoxHelper.ResetLicense runs only after the user answers Yes.
         /// </summary>
         private void linkLabel1_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            if (DialogResult.Yes == MessageBox.Show(this, MB.CA(IE.CA(1108)), MB.CA(IE.CA(1133)), MessageBoxButtons.YesNo)) 
+            if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo)) 
             {
-                IB.ju(this.myFormID);
+                MessageBoxHelper.ResetLicense(this.myFormID);
             }
         }
 

@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -113,13 +114,13 @@ namespace A
         {
             try 
             {
-                // If navigation throws, the buyer is sent to BrowserUrl through MB.CA instead, and
+                // If navigation throws, the buyer is sent to BrowserUrl through MessageBoxHelper.ShowUrl instead, and
                 // this window closes.
                 this.wbcWebUI.Navigate(this.buyInfo.EmbeddedUrl);
             } 
             catch 
             {
-                MB.CA(this.Parent, this.buyInfo.BrowserUrl);
+                MessageBoxHelper.ShowUrl(this.Parent, this.buyInfo.BrowserUrl);
                 Close();
             }
         }
@@ -134,7 +135,7 @@ namespace A
         /// </summary>
         private void buttonBuy_Click(object sender, EventArgs e)
         {
-            MB.CA(this, this.buyInfo.BrowserUrl);
+            MessageBoxHelper.ShowUrl(this, this.buyInfo.BrowserUrl);
             Close();
         }
     }

@@ -1,3 +1,4 @@
+using ZalriDor;
 using A;
 using System;
 using System.CodeDom.Compiler;
@@ -198,7 +199,7 @@ namespace A
 				// Offsets 662 and 705 are the same StringTable offsets that S_MANUALACTIVATELATER
 				// and S_MANUALSTEPS_TITLE use as resource keys. Changing those table entries
 				// affects both places.
-				DialogResult result = MessageBox.Show(MB.CA(StringTable.Get(662)), MB.CA(StringTable.Get(705)), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+				DialogResult result = MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(662)), MessageBoxHelper.CheckResString(StringTable.Get(705)), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 				if (result == DialogResult.No)
 				{
 					base.Close();
@@ -208,7 +209,7 @@ namespace A
 			else
 			{
 				// Offsets 744 and 771 likewise match S_MANUALSTEPS and S_MANUALNOFILE_TITLE.
-				DialogResult result = MessageBox.Show(MB.CA(StringTable.Get(744)), MB.CA(StringTable.Get(771)), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button2);
+				DialogResult result = MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(744)), MessageBoxHelper.CheckResString(StringTable.Get(771)), MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button2);
 				if (result == DialogResult.Yes)
 				{
 					base.Close();

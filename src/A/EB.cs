@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.Drawing;
 using System.ComponentModel;
@@ -69,7 +70,7 @@ namespace A
 				// Only true changes the text. False leaves the description that is already shown.
 				if (value)
 				{
-					descriptionLabel.Text = MB.CA(IE.CA(1519));
+					descriptionLabel.Text = MessageBoxHelper.CheckResString(StringTable.Get(1519));
 				}
 			}
 		}
@@ -110,60 +111,60 @@ namespace A
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
 			this.SuspendLayout();
 
-			resources.ApplyResources(this.captionLabel, IE.CA(362));
+			resources.ApplyResources(this.captionLabel, StringTable.Get(362));
 			this.captionLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.captionLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.captionLabel.Name = IE.CA(362);
+			this.captionLabel.Name = StringTable.Get(362);
 
-			resources.ApplyResources(this.sendButton, IE.CA(17287));
+			resources.ApplyResources(this.sendButton, StringTable.Get(17287));
 			this.sendButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.sendButton.Name = IE.CA(17287);
+			this.sendButton.Name = StringTable.Get(17287);
 			this.sendButton.Click += new System.EventHandler(this.SendButton_Click);
 
-			resources.ApplyResources(this.classIdTextBox, IE.CA(17268));
-			this.classIdTextBox.Name = IE.CA(17268);
+			resources.ApplyResources(this.classIdTextBox, StringTable.Get(17268));
+			this.classIdTextBox.Name = StringTable.Get(17268);
 			this.classIdTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ClassIdTextBox_Validating);
 
-			resources.ApplyResources(this.okButton, IE.CA(17245));
+			resources.ApplyResources(this.okButton, StringTable.Get(17245));
 			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.okButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.okButton.Name = IE.CA(17245);
+			this.okButton.Name = StringTable.Get(17245);
 
-			resources.ApplyResources(this.infoLabel, IE.CA(349));
+			resources.ApplyResources(this.infoLabel, StringTable.Get(349));
 			this.infoLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.infoLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.infoLabel.Name = IE.CA(349);
+			this.infoLabel.Name = StringTable.Get(349);
 
-			resources.ApplyResources(this.titleLabel, IE.CA(409));
+			resources.ApplyResources(this.titleLabel, StringTable.Get(409));
 			this.titleLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.titleLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.titleLabel.Name = IE.CA(409);
+			this.titleLabel.Name = StringTable.Get(409);
 			this.titleLabel.Click += new System.EventHandler(this.TitleLabel_Click);
 
-			resources.ApplyResources(this.descriptionLabel, IE.CA(17187));
+			resources.ApplyResources(this.descriptionLabel, StringTable.Get(17187));
 			this.descriptionLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.descriptionLabel.ForeColor = System.Drawing.Color.Brown;
-			this.descriptionLabel.Name = IE.CA(17187);
+			this.descriptionLabel.Name = StringTable.Get(17187);
 
-			resources.ApplyResources(this.termsLink, IE.CA(17300));
+			resources.ApplyResources(this.termsLink, StringTable.Get(17300));
 			this.termsLink.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
 			this.termsLink.LinkColor = System.Drawing.SystemColors.HotTrack;
-			this.termsLink.Name = IE.CA(17300);
+			this.termsLink.Name = StringTable.Get(17300);
 			this.termsLink.TabStop = true;
 			this.termsLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TermsLink_LinkClicked);
 
-			resources.ApplyResources(this.noteLabel, IE.CA(375));
+			resources.ApplyResources(this.noteLabel, StringTable.Get(375));
 			this.noteLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.noteLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.noteLabel.Name = IE.CA(375);
+			this.noteLabel.Name = StringTable.Get(375);
 
-			this.logoPictureBox.Image = UD.BeeLogo48_48;
-			resources.ApplyResources(this.logoPictureBox, IE.CA(17501));
-			this.logoPictureBox.Name = IE.CA(17501);
+			this.logoPictureBox.Image = AppResources.BeeLogo48_48;
+			resources.ApplyResources(this.logoPictureBox, StringTable.Get(17501));
+			this.logoPictureBox.Name = StringTable.Get(17501);
 			this.logoPictureBox.TabStop = false;
 
 			this.AcceptButton = this.okButton;
-			resources.ApplyResources(this, IE.CA(284));
+			resources.ApplyResources(this, StringTable.Get(284));
 			this.BackColor = System.Drawing.SystemColors.Control;
 			this.ControlBox = false;
 			this.Controls.Add(this.logoPictureBox);
@@ -179,7 +180,7 @@ namespace A
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.Name = IE.CA(17520);
+			this.Name = StringTable.Get(17520);
 			this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
 			this.TopMost = true;
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).EndInit();
@@ -226,7 +227,7 @@ namespace A
 		private bool IsInputValid()
 		{
 			int ignore;
-			return this.CA(out ignore, 0);
+			return MessageBoxHelper.IsOnLine();
 		}
 
 		/// <summary>
@@ -238,12 +239,12 @@ namespace A
 		{
 			if (this.IsInputValid())
 			{
-				IB.CA(this, this.titleLabel.Text, this.messageId, this.detail);
+				UrlHelper.ShowBuyPage(this, this.titleLabel.Text, this.messageId, this.detail);
 			}
 			else
 			{
 				// Invalid input only warns and leaves the dialog open for correction.
-				MessageBox.Show(this, MB.CA(IE.CA(1938)), MB.CA(IE.CA(1961)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -254,7 +255,7 @@ namespace A
 		/// <param name="e">Event arguments.</param>
 		private void TitleLabel_Click(object sender, System.EventArgs e)
 		{
-			MB.CA(this.messageId, this.titleLabel.Text);
+			MessageBoxHelper.ShowMachineIdDialog(this.messageId, this.titleLabel.Text);
 		}
 
 		/// <summary>
@@ -265,9 +266,9 @@ namespace A
 		private void TermsLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			// The terms action runs only after the user confirms with Yes.
-			if (DialogResult.Yes == MessageBox.Show(this, MB.CA(IE.CA(1108)), MB.CA(IE.CA(1133)), MessageBoxButtons.YesNo))
+			if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo))
 			{
-                IB.ju(this.messageId);
+                MessageBoxHelper.ResetLicense(this.messageId);
 			}
 		}
 
@@ -289,7 +290,7 @@ namespace A
 				// keep focus in the box. An empty code passes.
 				if (!(Char.IsLetterOrDigit(c) || c == '-'))
 				{
-					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(927)), MB.CA(IE.CA(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					e.Cancel = true;
 					// One bad character is enough, and stopping here shows the warning only once.
 					break;

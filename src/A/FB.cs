@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.Drawing;
 using System.ComponentModel;
@@ -45,7 +46,7 @@ namespace A
 
 		public FB()
 		{
-			termsUrl = IE.CA(17927);
+			termsUrl = StringTable.Get(17927);
 			// Controls exist only after this call. CheckedChanged does not fire for the designer's
 			// initial value, so the class code fields are synced by hand below.
 			InitializeComponent();
@@ -229,92 +230,92 @@ namespace A
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
 			this.SuspendLayout();
 
-			resources.ApplyResources(this.okButton, IE.CA(145));
+			resources.ApplyResources(this.okButton, StringTable.Get(145));
 			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.okButton.Name = IE.CA(145);
+			this.okButton.Name = StringTable.Get(145);
 			this.okButton.Click += new System.EventHandler(this.OkButton_Click);
 
-			resources.ApplyResources(this.emailLabel, IE.CA(349));
+			resources.ApplyResources(this.emailLabel, StringTable.Get(349));
 			this.emailLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.emailLabel.Name = IE.CA(349);
+			this.emailLabel.Name = StringTable.Get(349);
 
-			resources.ApplyResources(this.emailTextBox, IE.CA(17572));
-			this.emailTextBox.Name = IE.CA(17572);
+			resources.ApplyResources(this.emailTextBox, StringTable.Get(17572));
+			this.emailTextBox.Name = StringTable.Get(17572);
 			this.emailTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.EmailTextBox_Validating);
 
-			resources.ApplyResources(this.noteLabel, IE.CA(489));
+			resources.ApplyResources(this.noteLabel, StringTable.Get(489));
 			this.noteLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.noteLabel.Name = IE.CA(489);
+			this.noteLabel.Name = StringTable.Get(489);
 
-			resources.ApplyResources(this.firstNameTextBox, IE.CA(17589));
-			this.firstNameTextBox.Name = IE.CA(17589);
+			resources.ApplyResources(this.firstNameTextBox, StringTable.Get(17589));
+			this.firstNameTextBox.Name = StringTable.Get(17589);
 			this.firstNameTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.FirstNameTextBox_Validating);
 
-			resources.ApplyResources(this.lastNameTextBox, IE.CA(17606));
-			this.lastNameTextBox.Name = IE.CA(17606);
+			resources.ApplyResources(this.lastNameTextBox, StringTable.Get(17606));
+			this.lastNameTextBox.Name = StringTable.Get(17606);
 			this.lastNameTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.LastNameTextBox_Validating);
 
-			resources.ApplyResources(this.firstNameLabel, IE.CA(17621));
+			resources.ApplyResources(this.firstNameLabel, StringTable.Get(17621));
 			this.firstNameLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.firstNameLabel.Name = IE.CA(17621);
+			this.firstNameLabel.Name = StringTable.Get(17621);
 
-			resources.ApplyResources(this.lastNameLabel, IE.CA(17634));
+			resources.ApplyResources(this.lastNameLabel, StringTable.Get(17634));
 			this.lastNameLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.lastNameLabel.Name = IE.CA(17634);
+			this.lastNameLabel.Name = StringTable.Get(17634);
 
-			resources.ApplyResources(this.helpLabel, IE.CA(17647));
+			resources.ApplyResources(this.helpLabel, StringTable.Get(17647));
 			this.helpLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.helpLabel.Name = IE.CA(17647);
+			this.helpLabel.Name = StringTable.Get(17647);
 
-			resources.ApplyResources(this.birthYearTextBox, IE.CA(17660));
-			this.birthYearTextBox.Name = IE.CA(17660);
+			resources.ApplyResources(this.birthYearTextBox, StringTable.Get(17660));
+			this.birthYearTextBox.Name = StringTable.Get(17660);
 			this.birthYearTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.BirthYearTextBox_Validating);
 
-			resources.ApplyResources(this.birthYearLabel, IE.CA(17673));
+			resources.ApplyResources(this.birthYearLabel, StringTable.Get(17673));
 			this.birthYearLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.birthYearLabel.Name = IE.CA(17673);
+			this.birthYearLabel.Name = StringTable.Get(17673);
 
-			resources.ApplyResources(this.termsLink, IE.CA(17686));
+			resources.ApplyResources(this.termsLink, StringTable.Get(17686));
 			this.termsLink.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.termsLink.LinkColor = System.Drawing.SystemColors.InfoText;
-			this.termsLink.Name = IE.CA(17686);
+			this.termsLink.Name = StringTable.Get(17686);
 			this.termsLink.TabStop = true;
 			this.termsLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TermsLink_LinkClicked);
 
-			resources.ApplyResources(this.alternateLink, IE.CA(17443));
+			resources.ApplyResources(this.alternateLink, StringTable.Get(17443));
 			this.alternateLink.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.alternateLink.LinkColor = System.Drawing.SystemColors.InfoText;
-			this.alternateLink.Name = IE.CA(17443);
+			this.alternateLink.Name = StringTable.Get(17443);
 			this.alternateLink.TabStop = true;
 			this.alternateLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.AlternateLink_LinkClicked);
 
-			resources.ApplyResources(this.classIdTextBox, IE.CA(17709));
-			this.classIdTextBox.Name = IE.CA(17709);
+			resources.ApplyResources(this.classIdTextBox, StringTable.Get(17709));
+			this.classIdTextBox.Name = StringTable.Get(17709);
 			this.classIdTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ClassIdTextBox_Validating);
 
-			resources.ApplyResources(this.classIdLabel, IE.CA(17742));
+			resources.ApplyResources(this.classIdLabel, StringTable.Get(17742));
 			this.classIdLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.classIdLabel.Name = IE.CA(17742);
+			this.classIdLabel.Name = StringTable.Get(17742);
 
-			resources.ApplyResources(this.separatorGroupBox, IE.CA(590));
-			this.separatorGroupBox.Name = IE.CA(590);
+			resources.ApplyResources(this.separatorGroupBox, StringTable.Get(590));
+			this.separatorGroupBox.Name = StringTable.Get(590);
 			this.separatorGroupBox.TabStop = false;
 
-			resources.ApplyResources(this.accountHelpLabel, IE.CA(375));
+			resources.ApplyResources(this.accountHelpLabel, StringTable.Get(375));
 			this.accountHelpLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.accountHelpLabel.Name = IE.CA(375);
+			this.accountHelpLabel.Name = StringTable.Get(375);
 
-			resources.ApplyResources(this.classIdCheckBox, IE.CA(17755));
-			this.classIdCheckBox.Name = IE.CA(17755);
+			resources.ApplyResources(this.classIdCheckBox, StringTable.Get(17755));
+			this.classIdCheckBox.Name = StringTable.Get(17755);
 			this.classIdCheckBox.CheckedChanged += new System.EventHandler(this.ClassIdCheckBox_CheckedChanged);
 
-			resources.ApplyResources(this.logoPictureBox, IE.CA(17501));
-			this.logoPictureBox.Image = UD.BeeLogo48_48;
-			this.logoPictureBox.Name = IE.CA(17501);
+			resources.ApplyResources(this.logoPictureBox, StringTable.Get(17501));
+			this.logoPictureBox.Image = AppResources.BeeLogo48_48;
+			this.logoPictureBox.Name = StringTable.Get(17501);
 			this.logoPictureBox.TabStop = false;
 
 			this.AcceptButton = this.okButton;
-			resources.ApplyResources(this, IE.CA(284));
+			resources.ApplyResources(this, StringTable.Get(284));
 			this.BackColor = System.Drawing.SystemColors.Control;
 			this.ControlBox = false;
 			this.Controls.Add(this.logoPictureBox);
@@ -338,7 +339,7 @@ namespace A
 			this.Controls.Add(this.okButton);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.MaximizeBox = false;
-			this.Name = IE.CA(17774);
+			this.Name = StringTable.Get(17774);
 			this.TopMost = true;
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.FB_Closing);
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).EndInit();
@@ -382,7 +383,7 @@ namespace A
 			}
 			if (e.Cancel)
 			{
-				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(1308)), MB.CA(IE.CA(1337)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1308)), MessageBoxHelper.CheckResString(StringTable.Get(1337)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -397,7 +398,7 @@ namespace A
 			e.Cancel = !this.IsAlphanumeric(this.firstNameTextBox.Text);
 			if (e.Cancel)
 			{
-				System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(1378)), MB.CA(IE.CA(1401)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1378)), MessageBoxHelper.CheckResString(StringTable.Get(1401)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -412,7 +413,7 @@ namespace A
 			e.Cancel = !this.IsAlphanumeric(this.lastNameTextBox.Text);
 			if (e.Cancel)
 			{
-				System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(1461)), MB.CA(IE.CA(1484)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1461)), MessageBoxHelper.CheckResString(StringTable.Get(1484)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -438,7 +439,7 @@ namespace A
 			}
 			if (e.Cancel)
 			{
-				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(1246)), MB.CA(IE.CA(1271)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1246)), MessageBoxHelper.CheckResString(StringTable.Get(1271)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -473,7 +474,7 @@ namespace A
 		/// <param name="e">Arguments.</param>
 		private void TermsLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			MB.CA(this, this.termsUrl);
+			MessageBoxHelper.ShowUrl(this, this.termsUrl);
 		}
 
 		/// <summary>
@@ -515,7 +516,7 @@ namespace A
 			{
 				if (!(Char.IsLetterOrDigit(c) || c == '-'))
 				{
-					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(927)), MB.CA(IE.CA(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					e.Cancel = true;
 					break;
 				}
@@ -533,11 +534,11 @@ namespace A
 			{
 				// The email length rule applies only to codes with this prefix. It also applies
 				// only while the class code box is checked, since ClassId is empty otherwise.
-				if (this.ClassId.StartsWith(IE.CA(8409)))
+				if (this.ClassId.StartsWith(StringTable.Get(8409)))
 				{
 					if (this.Email.Length < 4)
 					{
-						System.Windows.Forms.MessageBox.Show(IE.CA(17799), IE.CA(17898), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+						System.Windows.Forms.MessageBox.Show(StringTable.Get(17799), StringTable.Get(17898), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 						// The OK button's DialogResult would close the form after this click.
 						// Resetting it to None keeps the form open.
 						this.DialogResult = DialogResult.None;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Text;
 
 namespace A
@@ -53,7 +54,7 @@ namespace A
                 {
                     rsacryptoServiceProvider = new RSACryptoServiceProvider(new CspParameters
                     {
-                        KeyContainerName = IE.CA(6718)
+                        KeyContainerName = StringTable.Get(6718)
                     });
                     rsacryptoServiceProvider.FromXmlString(keyXml);
                 }
@@ -95,7 +96,7 @@ namespace A
         {
             if (data.Length <= 128)
             {
-                throw new Exception(IE.CA(6743));
+                throw new Exception(StringTable.Get(6743));
             }
             byte[] array = new byte[128];
             for (int i = 0; i < 128; i++)
@@ -124,7 +125,7 @@ namespace A
             {
                 if (array6[m] != array3[m])
                 {
-                    throw new Exception(IE.CA(6774));
+                    throw new Exception(StringTable.Get(6774));
                 }
             }
             byte[] result;
@@ -140,10 +141,28 @@ namespace A
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(IE.CA(6829) + ex.Message);
+                    throw new Exception(StringTable.Get(6829) + ex.Message);
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Signs the whole document with the RSA key and returns it with the enveloped signature.
+        /// </summary>
+        public static string SignXml(string xml, string keyXml)
+        {
+            System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+            document.PreserveWhitespace = true;
+            document.LoadXml(xml);
+            SignedXml signedXml = new SignedXml(document);
+            signedXml.SigningKey = CreateRsa(keyXml);
+            Reference reference = new Reference(string.Empty);
+            reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+            signedXml.AddReference(reference);
+            signedXml.ComputeSignature();
+            document.DocumentElement.AppendChild(document.ImportNode(signedXml.GetXml(), true));
+            return document.OuterXml;
         }
 
         public static string SignStringMd5(string text, string keyXml)
@@ -289,8 +308,8 @@ namespace A
             }
             catch
             {
-                RD rd = new RD();
-                result = rd.CA(data);
+                MD5Cng rd = new MD5Cng();
+                result = rd.ComputeHash(data);
             }
             return result;
         }

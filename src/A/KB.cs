@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.Collections.Specialized;
 using ZalriDor.Security.Client.Helpers;
@@ -23,17 +24,17 @@ namespace A
         {
 
             BuyWebInfo bi = null;
-            BD formInfo = IB.js(apFormID);
+            AdSettings formInfo = UrlHelper.GetAdSettings(apFormID);
             if (formInfo != null)
             {
                 if (formInfo.UseDynamic) 
                 {
-                    if (MB.CA()) 
+                    if (MessageBoxHelper.IsOnLine()) 
                     {
                         // Ask for how many days are left
                         int iDays = 99;   // We don't know how many days, but its as many needed for the "red" status
-                        CB ch = NB.CA(apFormID);
-                        if (CB.A.LA != ch.Status) 
+                        SubscriptionStatusInfo ch = NB.CA(apFormID);
+                        if (SubscriptionStatus.IDS_UNLOCKED != ch.Status) 
                         {
                             // Whole days are truncated, and any result of 0 or below gets one
                             // added. For example, 4320 minutes gives 3, 600 minutes gives 1, and
@@ -95,12 +96,12 @@ namespace A
                 System.Net.WebClient req = new System.Net.WebClient();	
                 try 
                 {
-                    String url = IB.IA(apFormID, option);
+                    String url = UrlHelper.GetUrl(apFormID, option);
                     byte[] responseData = req.UploadValues( url ,"POST", nameValues);
                     String responseString;
                     responseString = System.Text.Encoding.UTF8.GetString(responseData);
                     if (responseString != null)
-                        bi = MD<BuyWebInfo>.AA(responseString);
+                        bi = ObjectSerializer<BuyWebInfo>.DeserializeObjectFromString(responseString);
                 } 
                 finally
                 {
@@ -114,21 +115,21 @@ namespace A
         }
 
         /// <summary>
-        /// With force set, the server is asked even when the status is CB.A.LA, using 99 days. The
-        /// method returns null when MB.CA() is false or nothing is requested.
+        /// With force set, the server is asked even when the status is SubscriptionStatus.IDS_UNLOCKED, using 99 days. The
+        /// method returns null when MessageBoxHelper.IsOnLine() is false or nothing is requested.
         /// </summary>
         public static AnnounceInfo GetAnnounceInfo(int apFormID, String helpKey,String landingPage, bool force)
         {
             AnnounceInfo ret = null;
-            if (MB.CA()) 
+            if (MessageBoxHelper.IsOnLine()) 
             {
 
                 // Ask for how many days are left
-                CB ch = NB.CA(apFormID);
-                if (force || CB.A.LA != ch.Status)
+                SubscriptionStatusInfo ch = NB.CA(apFormID);
+                if (force || SubscriptionStatus.IDS_UNLOCKED != ch.Status)
                 {
                     int iDays;
-                    if (CB.A.LA != ch.Status) 
+                    if (SubscriptionStatus.IDS_UNLOCKED != ch.Status) 
                     {
                         iDays = (int) (ch.MinutesLeft/60.0/24.0);
                         iDays = ( iDays > 0 ? iDays: iDays+1);
@@ -167,13 +168,13 @@ namespace A
                 nameValues.Add("language", landingPage);
                 using (System.Net.WebClient req = new System.Net.WebClient()) 
                 {
-                    String requrl = IB.IA(apFormID, url);
+                    String requrl = UrlHelper.GetUrl(apFormID, url);
                     byte[] responseData = req.UploadValues(requrl ,"POST", nameValues);
                     String responseString;
                     responseString = System.Text.Encoding.UTF8.GetString(responseData);
                     if (responseString != null)
                     {
-                        ai = MD<AnnounceInfo>.AA(responseString);
+                        ai = ObjectSerializer<AnnounceInfo>.DeserializeObjectFromString(responseString);
                     }
                     ret = true;
                 }

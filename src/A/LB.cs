@@ -39,11 +39,11 @@ namespace A
 			time = System.DateTime.Now;
 			
 
-			string _url1 = IE.CA(8016);
-			string _url2 = IE.CA(8067);
+			string _url1 = StringTable.Get(8016);
+			string _url2 = StringTable.Get(8067);
 
 			if (Thread.CurrentThread.CurrentUICulture != null)
-				if (Thread.CurrentThread.CurrentUICulture.Name.ToLower().StartsWith(IE.CA(8110)))
+				if (Thread.CurrentThread.CurrentUICulture.Name.ToLower().StartsWith(StringTable.Get(8110)))
 				{
 					string url_temp = _url1;
 					_url1 = _url2;
@@ -73,7 +73,7 @@ namespace A
 
 				using (WebResponse response = wrGET.GetResponse())
 				{
-					time = DateTime.ParseExact( response.Headers[IE.CA(8115)], IE.CA(8124), CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal).ToUniversalTime();
+					time = DateTime.ParseExact( response.Headers[StringTable.Get(8115)], StringTable.Get(8124), CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal).ToUniversalTime();
 					success = true;
 				}
 			}

@@ -70,18 +70,18 @@ namespace A
 		{
 			if (LicenseKeyParser.culture == null)
 			{
-				LicenseKeyParser.culture = new CultureInfo(IE.CA(5482));
-				LicenseKeyParser.culture.DateTimeFormat.DateSeparator = IE.CA(2444);
-				LicenseKeyParser.culture.DateTimeFormat.TimeSeparator = IE.CA(5493);
-				LicenseKeyParser.culture.DateTimeFormat.PMDesignator = IE.CA(5496);
-				LicenseKeyParser.culture.DateTimeFormat.AMDesignator = IE.CA(5501);
-				LicenseKeyParser.culture.DateTimeFormat.ShortDatePattern = IE.CA(5506);
-				LicenseKeyParser.culture.DateTimeFormat.LongTimePattern = IE.CA(5523);
-				LicenseKeyParser.culture.NumberFormat.NegativeSign = IE.CA(6954);
-				LicenseKeyParser.culture.NumberFormat.NumberDecimalSeparator = IE.CA(6957);
-				LicenseKeyParser.culture.NumberFormat.NumberGroupSeparator = IE.CA(6960);
+				LicenseKeyParser.culture = new CultureInfo(StringTable.Get(5482));
+				LicenseKeyParser.culture.DateTimeFormat.DateSeparator = StringTable.Get(2444);
+				LicenseKeyParser.culture.DateTimeFormat.TimeSeparator = StringTable.Get(5493);
+				LicenseKeyParser.culture.DateTimeFormat.PMDesignator = StringTable.Get(5496);
+				LicenseKeyParser.culture.DateTimeFormat.AMDesignator = StringTable.Get(5501);
+				LicenseKeyParser.culture.DateTimeFormat.ShortDatePattern = StringTable.Get(5506);
+				LicenseKeyParser.culture.DateTimeFormat.LongTimePattern = StringTable.Get(5523);
+				LicenseKeyParser.culture.NumberFormat.NegativeSign = StringTable.Get(6954);
+				LicenseKeyParser.culture.NumberFormat.NumberDecimalSeparator = StringTable.Get(6957);
+				LicenseKeyParser.culture.NumberFormat.NumberGroupSeparator = StringTable.Get(6960);
 				LicenseKeyParser.culture.NumberFormat.NumberNegativePattern = 1;
-				LicenseKeyParser.culture.NumberFormat.PositiveSign = IE.CA(6963);
+				LicenseKeyParser.culture.NumberFormat.PositiveSign = StringTable.Get(6963);
 				LicenseKeyParser.culture.NumberFormat.NumberDecimalDigits = 2;
 			}
 			return LicenseKeyParser.culture;

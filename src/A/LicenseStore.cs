@@ -1,3 +1,5 @@
+using ZalriDor;
+
 namespace A
 {
     public class LicenseStore
@@ -9,28 +11,28 @@ namespace A
         public static bool Save(int productId, string name, string code, string firstValue, string secondValue, string thirdValue)
         {
             System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-            xmlDocument.LoadXml(IE.CA(6032));
+            xmlDocument.LoadXml(StringTable.Get(6032));
             System.Xml.XmlElement documentElement = xmlDocument.DocumentElement;
             if (name.Length > 0)
             {
-                System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5393), "");
+                System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5393), "");
                 System.Text.UnicodeEncoding unicodeEncoding = new System.Text.UnicodeEncoding();
                 xmlNode.InnerText = System.Convert.ToBase64String(unicodeEncoding.GetBytes(name));
                 System.Xml.XmlNode newChild = documentElement.AppendChild(xmlNode);
             }
             if (code.Length > 0)
             {
-                System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5305), "");
+                System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5305), "");
                 xmlNode.InnerText = code;
                 System.Xml.XmlNode newChild2 = documentElement.AppendChild(xmlNode);
             }
-            System.Xml.XmlNode xmlNode2 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5105), "");
+            System.Xml.XmlNode xmlNode2 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5105), "");
             xmlNode2.InnerText = firstValue;
             System.Xml.XmlNode newChild3 = documentElement.AppendChild(xmlNode2);
-            System.Xml.XmlNode xmlNode3 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5153), "");
+            System.Xml.XmlNode xmlNode3 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5153), "");
             xmlNode3.InnerText = secondValue;
             _ = documentElement.AppendChild(xmlNode3);
-            System.Xml.XmlNode xmlNode4 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5126), "");
+            System.Xml.XmlNode xmlNode4 = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5126), "");
             xmlNode4.InnerText = thirdValue;
             System.Xml.XmlNode newChild4 = documentElement.AppendChild(xmlNode4);
             string fileName = FileName(productId);
@@ -61,32 +63,32 @@ namespace A
                 }
                 catch
                 {
-                    text = HybridCipher.DecryptString(text, MB.kf(productId));
+                    text = HybridCipher.DecryptString(text, MessageBoxHelper.GetProductKey(productId));
                     xmlDocument.LoadXml(text);
                 }
-                System.Xml.XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName(IE.CA(5153));
+                System.Xml.XmlNodeList elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Get(5153));
                 if (elementsByTagName.Count > 0)
                 {
                     secondValue = elementsByTagName[0].InnerText;
                 }
-                elementsByTagName = xmlDocument.GetElementsByTagName(IE.CA(5126));
+                elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Get(5126));
                 if (elementsByTagName.Count > 0)
                 {
                     thirdValue = elementsByTagName[0].InnerText;
                 }
-                elementsByTagName = xmlDocument.GetElementsByTagName(IE.CA(5105));
+                elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Get(5105));
                 if (elementsByTagName.Count > 0)
                 {
                     firstValue = elementsByTagName[0].InnerText;
                 }
-                elementsByTagName = xmlDocument.GetElementsByTagName(IE.CA(5393));
+                elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Get(5393));
                 if (elementsByTagName.Count > 0)
                 {
                     byte[] bytes = System.Convert.FromBase64String(elementsByTagName[0].InnerText);
                     System.Text.UnicodeEncoding unicodeEncoding = new System.Text.UnicodeEncoding();
                     name = unicodeEncoding.GetString(bytes);
                 }
-                elementsByTagName = xmlDocument.GetElementsByTagName(IE.CA(5305));
+                elementsByTagName = xmlDocument.GetElementsByTagName(StringTable.Get(5305));
                 if (elementsByTagName.Count > 0)
                 {
                     code = elementsByTagName[0].InnerText;
@@ -166,7 +168,7 @@ namespace A
 
         private static string FileName(int productId)
         {
-            return IE.CA(6196) + productId + IE.CA(4666);
+            return StringTable.Get(6196) + productId + StringTable.Get(4666);
         }
 
         private static bool WriteFile(int productId, string path, string content)
@@ -185,7 +187,7 @@ namespace A
             }
             catch (System.Exception ex)
             {
-                MB.CA(IE.CA(6245), ex.Message, productId);
+                MessageBoxHelper.InfoLog(StringTable.Get(6245), ex.Message, productId);
             }
             finally
             {
@@ -201,7 +203,7 @@ namespace A
         private static string GetFolderFilePath(System.Environment.SpecialFolder folder, string fileName, bool create)
         {
             string folderPath = System.Environment.GetFolderPath(folder);
-            string path = System.IO.Path.Combine(folderPath, IE.CA(3736));
+            string path = System.IO.Path.Combine(folderPath, StringTable.Get(3736));
             if (!System.IO.Directory.Exists(path))
             {
                 if (!create)
@@ -226,7 +228,7 @@ namespace A
             }
             catch (System.Exception ex)
             {
-                MB.CA(IE.CA(6276), ex.Message, productId);
+                MessageBoxHelper.InfoLog(StringTable.Get(6276), ex.Message, productId);
             }
             if (!flag)
             {
@@ -240,7 +242,7 @@ namespace A
                 }
                 catch (System.Exception ex2)
                 {
-                    MB.CA(IE.CA(6355), ex2.Message, productId);
+                    MessageBoxHelper.InfoLog(StringTable.Get(6355), ex2.Message, productId);
                 }
             }
             if (!flag)
@@ -255,7 +257,7 @@ namespace A
                 }
                 catch (System.Exception ex3)
                 {
-                    MB.CA(IE.CA(6430), ex3.Message, productId);
+                    MessageBoxHelper.InfoLog(StringTable.Get(6430), ex3.Message, productId);
                 }
             }
             if (!flag)
@@ -270,7 +272,7 @@ namespace A
                 }
                 catch (System.Exception ex4)
                 {
-                    MB.CA(IE.CA(6531), ex4.Message, productId);
+                    MessageBoxHelper.InfoLog(StringTable.Get(6531), ex4.Message, productId);
                 }
             }
             return flag;
@@ -398,7 +400,7 @@ namespace A
                 }
                 catch (System.Exception ex)
                 {
-                    MB.CA(IE.CA(6614), ex.Message, productId);
+                    MessageBoxHelper.InfoLog(StringTable.Get(6614), ex.Message, productId);
                 }
                 finally
                 {
@@ -437,18 +439,18 @@ namespace A
                         if (x509Certificate.GetHashCode() != 0)
                         {
                             string issuer = x509Certificate.Issuer;
-                            string marker = IE.CA(6645);
+                            string marker = StringTable.Get(6645);
                             int num = issuer.IndexOf(marker);
                             if (num != -1)
                             {
                                 string text = issuer.Substring(num + marker.Length);
-                                result = text.StartsWith(IE.CA(6652)) || text.StartsWith(IE.CA(6669)) || text.StartsWith(IE.CA(6686)) || text.StartsWith(IE.CA(6703));
+                                result = text.StartsWith(StringTable.Get(6652)) || text.StartsWith(StringTable.Get(6669)) || text.StartsWith(StringTable.Get(6686)) || text.StartsWith(StringTable.Get(6703));
                             }
                             if (result)
                             {
                                 string subject = x509Certificate.Subject;
                                 int num2 = subject.IndexOf(marker);
-                                result = ((num2 != -1) ? subject.Substring(num2 + marker.Length).StartsWith(IE.CA(3736)) : false);
+                                result = ((num2 != -1) ? subject.Substring(num2 + marker.Length).StartsWith(StringTable.Get(3736)) : false);
                             }
                         }
                     }

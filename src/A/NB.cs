@@ -1,3 +1,5 @@
+using ZalriDor;
+using ZalriDor.Security.Client;
 using ZalriDor.Security.com.zalridor.ServerTime;
 using System;
 using System.Data;
@@ -18,9 +20,9 @@ namespace A
         /// </summary>
         private static bool hasServerTime = false;
         private static System.DateTime cachedServerTime;
-        private static string productElement = IE.CA(4758);
-        private static string dataElement = IE.CA(5984);
-        private static string machineElement = IE.CA(6013);
+        private static string productElement = StringTable.Get(4758);
+        private static string dataElement = StringTable.Get(5984);
+        private static string machineElement = StringTable.Get(6013);
         private const int LongTimeout = 10000;
 
         protected NB()
@@ -29,22 +31,22 @@ namespace A
 
         /// <summary>
         /// Builds a signed request that carries the stored activation key. It is allowed only when
-        /// the best saved state is TA, NA, IA or CA; any other state throws. The key comes from the
-        /// slot scan below, unless MB.GO is set.
+        /// the best saved state is IDS_SUBSCRIPTION_EXPIRED, IDS_UPGRADE_NEEDED, IDS_REGISTERED or IDS_REQUEST_CERTIFICATE; any other state throws. The key comes from the
+        /// slot scan below, unless MessageBoxHelper.GO is set.
         /// </summary>
         public static string CA(int productId, string data, out string signature)
         {
             string qc = string.Empty;
             signature = string.Empty;
-            CB cb = NB.CA(productId);
-            if (cb.Status == AB.TA || cb.Status == AB.NA || cb.Status == AB.IA || cb.Status == AB.CA)
+            SubscriptionStatusInfo cb = NB.CA(productId);
+            if (cb.Status == SubscriptionStatus.IDS_SUBSCRIPTION_EXPIRED || cb.Status == SubscriptionStatus.IDS_UPGRADE_NEEDED || cb.Status == SubscriptionStatus.IDS_REGISTERED || cb.Status == SubscriptionStatus.IDS_REQUEST_CERTIFICATE)
             {
                 // The activation key is the only extra field here, with no compression. The
                 // signature comes back through the out parameter from OA.
                 qc = NB.OA(productId, data, cb.ActivationKey, string.Empty, string.Empty, string.Empty, false, false, out signature);
                 return qc;
             }
-            throw new System.Exception(MB.CA(IE.CA(942)));
+            throw new System.Exception(MessageBoxHelper.CheckResString(StringTable.Get(942)));
         }
 
         /// <summary>
@@ -61,7 +63,7 @@ namespace A
             {
                 // The reply is decoded with the product-specific key. Unencrypted replies are
                 // parsed as they are.
-                text = GB.OA(response, MB.kf(productId));
+                text = HybridCipher.DecryptString(response, MessageBoxHelper.GetProductKey(productId));
             }
             else
             {
@@ -71,7 +73,7 @@ namespace A
             // Malformed XML throws out of this method; it is not caught here.
             xmlDocument.LoadXml(text);
             bool flag = false;
-            System.Xml.XmlNodeList xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5004));
+            System.Xml.XmlNodeList xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5004));
             // The first element acts as an error flag. When it is missing, the reply is treated as
             // flagged, so nothing is stored.
             if (xmlNodeList.Count > 0)
@@ -81,7 +83,7 @@ namespace A
                 flag = System.Boolean.Parse(xmlNodeList[0].InnerText);
                 if (flag)
                 {
-                    xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5015));
+                    xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5015));
                     if (xmlNodeList.Count > 0)
                     {
                         // The server message is UTF-16 text in Base64, matching the encoding used
@@ -92,29 +94,29 @@ namespace A
                     }
                     else
                     {
-                        message = IE.CA(5032);
+                        message = StringTable.Get(5032);
                     }
                 }
             }
             else
             {
                 flag = true;
-                message = IE.CA(5032);
+                message = StringTable.Get(5032);
             }
             if (!flag)
             {
-                xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5105));
+                xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5105));
                 if (xmlNodeList.Count > 0)
                 {
                     string key = xmlNodeList[0].InnerText;
                     string pk = string.Empty;
-                    xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5126));
+                    xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5126));
                     if (xmlNodeList.Count > 0)
                     {
                         pk = xmlNodeList[0].InnerText;
                     }
                     string pk2 = string.Empty;
-                    xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5153));
+                    xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5153));
                     if (xmlNodeList.Count > 0)
                     {
                         pk2 = xmlNodeList[0].InnerText;
@@ -124,27 +126,27 @@ namespace A
                     // never both.
                     if (pk.Length > 0)
                     {
-                        if (GB.HA(true, key, pk, MB.IA()))
+                        if (HybridCipher.VerifyString(true, key, pk, MessageBoxHelper.GetSigningKey()))
                         {
                             qc = NB.StoreActivation(productId, key, pk2, pk, out message);
                         }
                         else
                         {
-                            message = MB.CA(IE.CA(2047));
+                            message = MessageBoxHelper.CheckResString(StringTable.Get(2047));
                         }
                     }
-                    else if (GB.HA(false, key, pk2, MB.IA()))
+                    else if (HybridCipher.VerifyString(false, key, pk2, MessageBoxHelper.GetSigningKey()))
                     {
                         qc = NB.StoreActivation(productId, key, pk2, pk, out message);
                     }
                     else
                     {
-                        message = MB.CA(IE.CA(2047));
+                        message = MessageBoxHelper.CheckResString(StringTable.Get(2047));
                     }
                 }
                 else
                 {
-                    message = MB.CA(IE.CA(1996));
+                    message = MessageBoxHelper.CheckResString(StringTable.Get(1996));
                 }
             }
             return qc;
@@ -164,23 +166,23 @@ namespace A
         }
 
         /// <summary>
-        /// Builds the request XML and returns it encoded with MB.IA(). The signature is computed
+        /// Builds the request XML and returns it encoded with MessageBoxHelper.GetSigningKey(). The signature is computed
         /// over that encoded text, not over the raw XML, so any change to the encoding step
-        /// invalidates signatures. When XB.CA gives an empty machine value, an error is reported
+        /// invalidates signatures. When XB.GenerateKey gives an empty machine value, an error is reported
         /// and both the result and the signature are empty.
         /// </summary>
         public static string OA(int productId, string data, string activationKey, string extra1, string extra2, string extra3, bool option, bool compress, out string signature)
         {
             signature = string.Empty;
             System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-            xmlDocument.LoadXml(IE.CA(5172));
+            xmlDocument.LoadXml(StringTable.Get(5172));
             UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
-            string text = XB.CA(productId);
+            string text = XB.GenerateKey(productId);
             // Without a machine value the request cannot be tied to this machine, so no partial
             // request is produced.
             if (text.Length == 0)
             {
-                MB.CA(IE.CA(5239), IE.CA(5270), productId);
+                MessageBoxHelper.InfoLog(StringTable.Get(5239), StringTable.Get(5270), productId);
                 return string.Empty;
             }
             System.Xml.XmlElement documentElement = xmlDocument.DocumentElement;
@@ -193,18 +195,18 @@ namespace A
             xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, dataElement, "");
             xmlNode.InnerText = data;
             documentElement.AppendChild(xmlNode);
-            xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5289), "");
-            xmlNode.InnerText = IE.CA(5296);
+            xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5289), "");
+            xmlNode.InnerText = StringTable.Get(5296);
             System.Xml.XmlNode newChild = documentElement.AppendChild(xmlNode);
             if (activationKey.Length > 0)
             {
-                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5305), "");
+                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5305), "");
                 xmlNode.InnerText = activationKey;
                 documentElement.AppendChild(xmlNode);
             }
             if (extra1.Length > 0)
             {
-                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5310), "");
+                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5310), "");
                 // The extras are stored as UTF-16 in Base64, so arbitrary text survives inside
                 // XML.
                 xmlNode.InnerText = System.Convert.ToBase64String(unicodeEncoding.GetBytes(extra1));
@@ -212,19 +214,19 @@ namespace A
             }
             if (extra2.Length > 0)
             {
-                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5331), "");
+                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5331), "");
                 xmlNode.InnerText = System.Convert.ToBase64String(unicodeEncoding.GetBytes(extra2));
                 documentElement.AppendChild(xmlNode);
             }
             if (extra3.Length > 0)
             {
-                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5350), "");
+                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5350), "");
                 xmlNode.InnerText = System.Convert.ToBase64String(unicodeEncoding.GetBytes(extra3));
                 System.Xml.XmlNode newChild3 = documentElement.AppendChild(xmlNode);
             }
             if (option)
             {
-                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, IE.CA(5361), "");
+                xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, StringTable.Get(5361), "");
                 xmlNode.InnerText = System.Convert.ToString(option);
                 documentElement.AppendChild(xmlNode);
             }
@@ -238,41 +240,41 @@ namespace A
             if (compress)
             {
                 HE he = new HE();
-                he.CA(IE.CA(5390), unicodeEncoding.GetBytes(outerXml));
-                text2 = GB.CA(he.CA().ToArray(), MB.IA());
+                he.CA(StringTable.Get(5390), unicodeEncoding.GetBytes(outerXml));
+                text2 = HybridCipher.EncryptToBase64(he.CA().ToArray(), MessageBoxHelper.GetSigningKey());
             }
             else
             {
-                text2 = GB.CA(outerXml, MB.IA());
+                text2 = HybridCipher.EncryptString(outerXml, MessageBoxHelper.GetSigningKey());
             }
-            signature = GB.TA(text2, MB.kf(productId));
+            signature = HybridCipher.SignStringSha1(text2, MessageBoxHelper.GetProductKey(productId));
             return text2;
         }
 
         /// <summary>
-        /// Picks the best state across slots 0 to 5. The scan stops early once NA is reached. It
-        /// starts from CA, and IsBetterStatus always lets a candidate replace CA, so the first
-        /// non-null slot always wins. When no slot is readable, the result stays CA with MB.GO as
+        /// Picks the best state across slots 0 to 5. The scan stops early once IDS_UPGRADE_NEEDED is reached. It
+        /// starts from IDS_REQUEST_CERTIFICATE, and IsBetterStatus always lets a candidate replace IDS_REQUEST_CERTIFICATE, so the first
+        /// non-null slot always wins. When no slot is readable, the result stays IDS_REQUEST_CERTIFICATE with MessageBoxHelper.GO as
         /// its key.
         /// </summary>
-        public static CB CA(int productId)
+        public static SubscriptionStatusInfo CA(int productId)
         {
-            CB cb = new CB();
-            cb.Status = AB.CA;
-            cb.ActivationKey = MB.GO;
+            SubscriptionStatusInfo cb = new SubscriptionStatusInfo();
+            cb.Status = SubscriptionStatus.IDS_REQUEST_CERTIFICATE;
+            cb.ActivationKey = MessageBoxHelper.GO;
             int num = 0;
-            while (cb.Status != AB.NA && num < 6)
+            while (cb.Status != SubscriptionStatus.IDS_UPGRADE_NEEDED && num < 6)
             {
-                CB cB = NB.CA(productId, num);
+                SubscriptionStatusInfo cB = NB.CA(productId, num);
                 if (cB != null)
                 {
                     if (NB.IsBetterStatus(cb.Status, cB.Status, cb.MinutesLeft, cB.MinutesLeft))
                     {
                         cb.User = cB.User;
                         cb.Status = cB.Status;
-                        // A key already set in MB.GO takes precedence over keys read from the
+                        // A key already set in MessageBoxHelper.GO takes precedence over keys read from the
                         // slots.
-                        if (MB.GO.Length == 0)
+                        if (MessageBoxHelper.GO.Length == 0)
                         {
                             cb.ActivationKey = cB.ActivationKey;
                         }
@@ -286,43 +288,43 @@ namespace A
         }
 
         /// <summary>
-        /// Returns true when the candidate should replace the current state. JA is final and is
-        /// never replaced. States without a case, TA among them, are always replaced. For example,
-        /// current AA with 30 minutes against candidate AA with 45 minutes gives true, while a
+        /// Returns true when the candidate should replace the current state. IDS_UNLOCKED is final and is
+        /// never replaced. States without a case, IDS_SUBSCRIPTION_EXPIRED among them, are always replaced. For example,
+        /// current IDS_TRIAL with 30 minutes against candidate IDS_TRIAL with 45 minutes gives true, while a
         /// candidate with 30 or fewer minutes gives false.
         /// </summary>
-        private static bool IsBetterStatus(AB current, AB candidate, int currentMinutes, int candidateMinutes)
+        private static bool IsBetterStatus(SubscriptionStatus current, SubscriptionStatus candidate, int currentMinutes, int candidateMinutes)
         {
             bool qc = false;
-            if (AB.JA != current)
+            if (SubscriptionStatus.IDS_UNLOCKED != current)
             {
                 switch (current)
                 {
-                    case AB.CA:
+                    case SubscriptionStatus.IDS_REQUEST_CERTIFICATE:
                         qc = true;
                         break;
-                    case AB.AA:
-                        if ((AB.AA == candidate && candidateMinutes > currentMinutes) || AB.JA == candidate || (AB.IA == candidate && candidateMinutes > 0))
+                    case SubscriptionStatus.IDS_TRIAL:
+                        if ((SubscriptionStatus.IDS_TRIAL == candidate && candidateMinutes > currentMinutes) || SubscriptionStatus.IDS_UNLOCKED == candidate || (SubscriptionStatus.IDS_REGISTERED == candidate && candidateMinutes > 0))
                         {
                             qc = true;
                         }
                         break;
-                    case AB.OA:
-                        if (AB.AA == candidate || AB.JA == candidate || AB.IA == candidate || AB.NA == candidate)
+                    case SubscriptionStatus.IDS_TRIAL_EXPIRED:
+                        if (SubscriptionStatus.IDS_TRIAL == candidate || SubscriptionStatus.IDS_UNLOCKED == candidate || SubscriptionStatus.IDS_REGISTERED == candidate || SubscriptionStatus.IDS_UPGRADE_NEEDED == candidate)
                         {
                             qc = true;
                         }
                         break;
-                    case AB.IA:
-                        // IA gives way to AA only when IA has no minutes left and AA still has
+                    case SubscriptionStatus.IDS_REGISTERED:
+                        // IDS_REGISTERED gives way to IDS_TRIAL only when IDS_REGISTERED has no minutes left and IDS_TRIAL still has
                         // some.
-                        if ((AB.AA == candidate && currentMinutes <= 0 && candidateMinutes > 0) || AB.JA == candidate)
+                        if ((SubscriptionStatus.IDS_TRIAL == candidate && currentMinutes <= 0 && candidateMinutes > 0) || SubscriptionStatus.IDS_UNLOCKED == candidate)
                         {
                             qc = true;
                         }
                         break;
-                    case AB.NA:
-                        if (AB.AA == candidate || AB.JA == candidate || AB.IA == candidate)
+                    case SubscriptionStatus.IDS_UPGRADE_NEEDED:
+                        if (SubscriptionStatus.IDS_TRIAL == candidate || SubscriptionStatus.IDS_UNLOCKED == candidate || SubscriptionStatus.IDS_REGISTERED == candidate)
                         {
                             qc = true;
                         }
@@ -337,31 +339,31 @@ namespace A
 
         /// <summary>
         /// Reads one slot (-1 is also used by callers). It returns null when the slot is missing or
-        /// an exception occurs. A slot whose signature fails still yields a CB with status CA and
-        /// the stored user and key values. A machine mismatch also leaves the status at CA.
+        /// an exception occurs. A slot whose signature fails still yields a SubscriptionStatusInfo with status IDS_REQUEST_CERTIFICATE and
+        /// the stored user and key values. A machine mismatch also leaves the status at IDS_REQUEST_CERTIFICATE.
         /// </summary>
-        public static CB CA(int productId, int slot)
+        public static SubscriptionStatusInfo CA(int productId, int slot)
         {
-            CB cb = null;
+            SubscriptionStatusInfo cb = null;
             bool flag = false;
             string text = string.Empty;
             string text2 = string.Empty;
             int num = 0;
-            AB aB = AB.CA;
+            SubscriptionStatus aB = SubscriptionStatus.IDS_REQUEST_CERTIFICATE;
             PU pU = PU.CA;
             try
             {
-                if (JB.CA(productId, slot, out text, out text2, out string key, out string pk, out string pk2))
+                if (LicenseStore.Load(productId, slot, out text, out text2, out string key, out string pk, out string pk2))
                 {
                     // The roles of pk and pk2 are swapped relative to the check in the reply
                     // reader: here pk2, when present, is verified in the first mode.
-                    if (((pk2.Length > 0) ? GB.HA(true, key, pk2, MB.IA()) : GB.HA(false, key, pk, MB.IA())))
+                    if (((pk2.Length > 0) ? HybridCipher.VerifyString(true, key, pk2, MessageBoxHelper.GetSigningKey()) : HybridCipher.VerifyString(false, key, pk, MessageBoxHelper.GetSigningKey())))
                     {
                         UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
-                        string text3 = GB.OA(key, MB.kf(productId));
+                        string text3 = HybridCipher.DecryptString(key, MessageBoxHelper.GetProductKey(productId));
                         System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
                         xmlDocument.LoadXml(text3);
-                        System.Xml.XmlNodeList xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5393));
+                        System.Xml.XmlNodeList xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5393));
                         if (xmlNodeList.Count > 0)
                         {
                             byte[] bytes = System.Convert.FromBase64String(xmlNodeList[0].InnerText);
@@ -370,35 +372,35 @@ namespace A
                         xmlNodeList = xmlDocument.GetElementsByTagName(machineElement);
                         if (xmlNodeList.Count > 0)
                         {
-                            if (XB.CA(xmlNodeList[0].InnerText, productId))
+                            if (XB.CheckKey(xmlNodeList[0].InnerText, productId))
                             {
-                                xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5305));
+                                xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5305));
                                 if (xmlNodeList.Count > 0)
                                 {
-                                    // A key inside the signed document gives IA only if MB.ke
-                                    // accepts it. Otherwise the slot is treated as AA.
-                                    if (MB.ke(productId, xmlNodeList[0].InnerText))
+                                    // A key inside the signed document gives IDS_REGISTERED only if ValidateKeyCode
+                                    // accepts it. Otherwise the slot is treated as IDS_TRIAL.
+                                    if (MessageBoxHelper.ValidateKeyCode(productId, xmlNodeList[0].InnerText))
                                     {
                                         text2 = xmlNodeList[0].InnerText;
-                                        aB = AB.IA;
+                                        aB = SubscriptionStatus.IDS_REGISTERED;
                                     }
                                     else
                                     {
-                                        aB = AB.AA;
+                                        aB = SubscriptionStatus.IDS_TRIAL;
                                     }
                                 }
-                                else if (text2.Length > 0 && MB.ke(productId, text2))
+                                else if (text2.Length > 0 && MessageBoxHelper.ValidateKeyCode(productId, text2))
                                 {
-                                    aB = AB.IA;
+                                    aB = SubscriptionStatus.IDS_REGISTERED;
                                 }
                                 else
                                 {
-                                    aB = AB.AA;
+                                    aB = SubscriptionStatus.IDS_TRIAL;
                                 }
                                 // The presence of this element marks a timed activation (PU.AA).
                                 // Its state comes solely from GetTimedStatus and overrides the
                                 // choice made above.
-                                xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5402));
+                                xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5402));
                                 if (xmlNodeList.Count > 0)
                                 {
                                     pU = PU.AA;
@@ -408,43 +410,43 @@ namespace A
                                 {
                                     if (!flag2)
                                     {
-                                        if (AB.IA == aB)
+                                        if (SubscriptionStatus.IDS_REGISTERED == aB)
                                         {
-                                            aB = AB.JA;
+                                            aB = SubscriptionStatus.IDS_UNLOCKED;
                                         }
                                         else
                                         {
-                                            aB = AB.OA;
+                                            aB = SubscriptionStatus.IDS_TRIAL_EXPIRED;
                                         }
                                     }
-                                    else if (AB.AA == aB)
+                                    else if (SubscriptionStatus.IDS_TRIAL == aB)
                                     {
-                                        aB = AB.OA;
+                                        aB = SubscriptionStatus.IDS_TRIAL_EXPIRED;
                                     }
                                     else
                                     {
-                                        aB = AB.NA;
+                                        aB = SubscriptionStatus.IDS_UPGRADE_NEEDED;
                                     }
                                 }
                             }
                         }
                     }
-                    // Set only when the slot was read, even if verification failed, so a CB is
+                    // Set only when the slot was read, even if verification failed, so a SubscriptionStatusInfo is
                     // returned. Exceptions skip this, and null is returned.
                     flag = true;
                 }
                 else
                 {
-                    aB = AB.CA;
+                    aB = SubscriptionStatus.IDS_REQUEST_CERTIFICATE;
                 }
             }
             catch
             {
-                aB = AB.CA;
+                aB = SubscriptionStatus.IDS_REQUEST_CERTIFICATE;
             }
             if (flag)
             {
-                cb = new CB();
+                cb = new SubscriptionStatusInfo();
                 cb.ActivationKey = text2;
                 cb.ActType = pU;
                 cb.MinutesLeft = num;
@@ -455,19 +457,19 @@ namespace A
         }
 
         /// <summary>
-        /// Not expired gives JA; expired, or no usable time, gives TA. The outputs of IsExpired are
+        /// Not expired gives IDS_UNLOCKED; expired, or no usable time, gives IDS_SUBSCRIPTION_EXPIRED. The outputs of IsExpired are
         /// ignored here.
         /// </summary>
-        private static AB GetTimedStatus(System.Xml.XmlDocument document, int productId)
+        private static SubscriptionStatus GetTimedStatus(System.Xml.XmlDocument document, int productId)
         {
-            AB aB = AB.TA;
+            SubscriptionStatus aB = SubscriptionStatus.IDS_SUBSCRIPTION_EXPIRED;
             if (NB.IsExpired(document, productId, 0, out bool isTrial, out int minutesLeft))
             {
-                aB = AB.TA;
+                aB = SubscriptionStatus.IDS_SUBSCRIPTION_EXPIRED;
             }
             else
             {
-                aB = AB.JA;
+                aB = SubscriptionStatus.IDS_UNLOCKED;
             }
             return aB;
         }
@@ -482,7 +484,7 @@ namespace A
             bool flag = true;
             isTimed = false;
             minutesLeft = 0;
-            System.Xml.XmlNodeList xmlNodeList = document.GetElementsByTagName(IE.CA(5427));
+            System.Xml.XmlNodeList xmlNodeList = document.GetElementsByTagName(StringTable.Get(5427));
             if (xmlNodeList.Count > 0)
             {
                 UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
@@ -492,15 +494,15 @@ namespace A
                 // user locale.
                 System.DateTime dateTime = System.DateTime.Parse(unicodeEncoding.GetString(bytes), NB.CreateDateCulture());
                 dateTime = dateTime.AddDays(( double)extraDays);
-                xmlNodeList = document.GetElementsByTagName(IE.CA(5448));
+                xmlNodeList = document.GetElementsByTagName(StringTable.Get(5448));
                 if (xmlNodeList.Count > 0)
                 {
                     bytes = System.Convert.FromBase64String(xmlNodeList[0].InnerText);
                     System.DateTime dateTime2 = System.DateTime.Parse(unicodeEncoding.GetString(bytes), NB.CreateDateCulture());
                     bool flag2 = false;
-                    // This marker lets TryGetServerTime fall back to local UTC. It also lets OB.CA
+                    // This marker lets TryGetServerTime fall back to local UTC. It also lets RollbackCheck.IsClockRolledBack
                     // end the period early.
-                    xmlNodeList = document.GetElementsByTagName(IE.CA(5457));
+                    xmlNodeList = document.GetElementsByTagName(StringTable.Get(5457));
                     if (xmlNodeList.Count > 0)
                     {
                         flag2 = true;
@@ -514,12 +516,12 @@ namespace A
                             // The cast truncates toward zero, so 89.9 minutes becomes 89, and
                             // anything under one minute counts as expired.
                             minutesLeft = ( int)(dateTime - systime).TotalMinutes;
-                            if (flag2 && minutesLeft > 0 && OB.CA(productId))
+                            if (flag2 && minutesLeft > 0 && RollbackCheck.IsClockRolledBack(productId))
                             {
-                                // When OB.CA reports true, IB.ju and OB.jl are called and
+                                // When RollbackCheck.IsClockRolledBack reports true, MessageBoxHelper.ResetLicense and RollbackCheck.DeleteDate are called and
                                 // minutesLeft is forced to 0, so the period is treated as expired.
-                                IB.ju(productId);
-                                OB.jl(productId);
+                                MessageBoxHelper.ResetLicense(productId);
+                                RollbackCheck.DeleteDate(productId);
                                 minutesLeft = 0;
                             }
                             if (minutesLeft > 0)
@@ -539,16 +541,16 @@ namespace A
         /// </summary>
         private static CultureInfo CreateDateCulture()
         {
-            return new CultureInfo(IE.CA(5482))
+            return new CultureInfo(StringTable.Get(5482))
             {
                 DateTimeFormat =
                 {
-                    DateSeparator = IE.CA(2444),
-                    TimeSeparator = IE.CA(5493),
-                    PMDesignator = IE.CA(5496),
-                    AMDesignator = IE.CA(5501),
-                    ShortDatePattern = IE.CA(5506),
-                    LongTimePattern = IE.CA(5523)
+                    DateSeparator = StringTable.Get(2444),
+                    TimeSeparator = StringTable.Get(5493),
+                    PMDesignator = StringTable.Get(5496),
+                    AMDesignator = StringTable.Get(5501),
+                    ShortDatePattern = StringTable.Get(5506),
+                    LongTimePattern = StringTable.Get(5523)
                 }
             };
         }
@@ -559,9 +561,9 @@ namespace A
         /// </summary>
         private static System.DateTime PingServerTime(int productId, ZalriDor.Security.com.zalridor.ServerTime.ServerTime service)
         {
-            string aa = XB.CA(productId);
+            string aa = XB.GenerateKey(productId);
             System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-            xmlDocument.LoadXml(IE.CA(5544));
+            xmlDocument.LoadXml(StringTable.Get(5544));
             System.Xml.XmlElement documentElement = xmlDocument.DocumentElement;
             System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, productElement, "");
             xmlNode.InnerText = System.Convert.ToString(productId);
@@ -571,8 +573,8 @@ namespace A
             System.Xml.XmlNode newChild2 = documentElement.AppendChild(xmlNode);
             // A fixed prefix goes before the encoded XML, and the signature covers both the prefix
             // and the XML.
-            string text = IE.CA(5623) + GB.CA(xmlDocument.OuterXml, MB.IA());
-            string sHA = GB.TA(text, MB.kf(productId));
+            string text = StringTable.Get(5623) + HybridCipher.EncryptString(xmlDocument.OuterXml, MessageBoxHelper.GetSigningKey());
+            string sHA = HybridCipher.SignStringSha1(text, MessageBoxHelper.GetProductKey(productId));
             return service.NagPingSHA(text, sHA);
         }
 
@@ -586,18 +588,18 @@ namespace A
             bool qc = false;
             try
             {
-                ZalriDor.Security.com.zalridor.ServerTime.ServerTime serverTime = new ZalriDor.Security.com.zalridor.ServerTime.ServerTime(IB.IA(productId));
+                ZalriDor.Security.com.zalridor.ServerTime.ServerTime serverTime = new ZalriDor.Security.com.zalridor.ServerTime.ServerTime(UrlHelper.GetServiceUrl(productId));
                 if (serverTime == null)
                 {
                     if (interactive)
                     {
-                        System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(2144)), MB.CA(IE.CA(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                        System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(2144)), MessageBoxHelper.CheckResString(StringTable.Get(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                     }
                     return qc;
                 }
-                string aa = XB.CA(productId);
+                string aa = XB.GenerateKey(productId);
                 System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
-                xmlDocument.LoadXml(IE.CA(5640));
+                xmlDocument.LoadXml(StringTable.Get(5640));
                 System.Xml.XmlElement documentElement = xmlDocument.DocumentElement;
                 System.Xml.XmlNode xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, productElement, "");
                 xmlNode.InnerText = System.Convert.ToString(productId);
@@ -608,8 +610,8 @@ namespace A
                 xmlNode = xmlDocument.CreateNode(System.Xml.XmlNodeType.Element, dataElement, "");
                 xmlNode.InnerText = data;
                 System.Xml.XmlNode newChild2 = documentElement.AppendChild(xmlNode);
-                string text = GB.CA(xmlDocument.OuterXml, MB.IA());
-                string sha = GB.TA(text, MB.kf(productId));
+                string text = HybridCipher.EncryptString(xmlDocument.OuterXml, MessageBoxHelper.GetSigningKey());
+                string sha = HybridCipher.SignStringSha1(text, MessageBoxHelper.GetProductKey(productId));
                 if (serverTime.Proxy != null)
                 {
                     // Default credentials let the call pass an authenticating proxy.
@@ -629,34 +631,34 @@ namespace A
             {
                 if (interactive)
                 {
-                    System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(2144)) + IE.CA(5707) + ex.Message, MB.CA(IE.CA(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                    System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(2144)) + StringTable.Get(5707) + ex.Message, MessageBoxHelper.CheckResString(StringTable.Get(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                 }
             }
             return qc;
         }
 
         /// <summary>
-        /// Tries the configured endpoint. On failure it switches the stored endpoint through IB.OA
+        /// Tries the configured endpoint. On failure it switches the stored endpoint through UrlHelper.SetPackageLocation
         /// between two values and retries once. Both attempts fill the process-wide cache only on
         /// success. The wait form is closed in finally, including on the early returns.
         /// </summary>
         private static void SyncServerTime(int productId)
         {
-            SD waitForm = new SD();
+            ZalriDor.Security.DlgConnect waitForm = new ZalriDor.Security.DlgConnect();
             waitForm.Show();
             waitForm.Update();
-            string text = IB.IA(productId);
+            string text = UrlHelper.GetServiceUrl(productId);
             try
             {
                 ZalriDor.Security.com.zalridor.ServerTime.ServerTime serverTime = new ZalriDor.Security.com.zalridor.ServerTime.ServerTime(text);
                 if (serverTime == null)
                 {
-                    if (!text.ToLower().Equals(IE.CA(2397)))
+                    if (!text.ToLower().Equals(StringTable.Get(2397)))
                     {
-                        IB.OA(IE.CA(2397));
+                        UrlHelper.SetPackageLocation(StringTable.Get(2397));
                         return;
                     }
-                    IB.OA(IE.CA(3763));
+                    UrlHelper.SetPackageLocation(StringTable.Get(3763));
                     return;
                 }
                 else
@@ -675,18 +677,18 @@ namespace A
             {
                 // The alternate endpoint is chosen by comparing the current one
                 // case-insensitively, so repeated failures alternate between the two.
-                if (!text.ToLower().Equals(IE.CA(2397)))
+                if (!text.ToLower().Equals(StringTable.Get(2397)))
                 {
-                    IB.OA(IE.CA(2397));
+                    UrlHelper.SetPackageLocation(StringTable.Get(2397));
                 }
                 else
                 {
-                    IB.OA(IE.CA(3763));
+                    UrlHelper.SetPackageLocation(StringTable.Get(3763));
                 }
                 try
                 {
                     // The endpoint is reread after the switch so the retry uses the new value.
-                    text = IB.IA(productId);
+                    text = UrlHelper.GetServiceUrl(productId);
                     ZalriDor.Security.com.zalridor.ServerTime.ServerTime serverTime2 = new ZalriDor.Security.com.zalridor.ServerTime.ServerTime(text);
                     if (serverTime2 != null)
                     {
@@ -711,7 +713,7 @@ namespace A
         }
 
         /// <summary>
-        /// Time source order: cache, server, local UTC (only when allowLocalTime), then LB.CA. The
+        /// Time source order: cache, server, local UTC (only when allowLocalTime), then LB.GetNetworkTime. The
         /// first success is cached for the process. If none succeeds, a message box is shown and
         /// false is returned.
         /// </summary>
@@ -736,29 +738,29 @@ namespace A
                 NB.hasServerTime = true;
                 return true;
             }
-            if (LB.CA(out now))
+            if (LB.GetNetworkTime(out now))
             {
                 NB.cachedServerTime = now;
                 NB.hasServerTime = true;
                 return true;
             }
-            System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MB.CA(IE.CA(2144)), MB.CA(IE.CA(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+            System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(2144)), MessageBoxHelper.CheckResString(StringTable.Get(2173)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
             return false;
         }
 
         /// <summary>
-        /// Sets MB.GO first so the slot scan prefers this key. Then it updates slot -1 when it
+        /// Sets MessageBoxHelper.GO first so the slot scan prefers this key. Then it updates slot -1 when it
         /// exists, or creates it with a fixed user value and empty signatures.
         /// </summary>
         public static void CA(int productId, string activationKey)
         {
-            MB.GO = activationKey;
-            if (JB.CA(productId, -1, out string text, out string oa, out string key, out string pk, out string pk2))
+            MessageBoxHelper.GO = activationKey;
+            if (LicenseStore.Load(productId, -1, out string text, out string oa, out string key, out string pk, out string pk2))
             {
-                JB.CA(productId, text, activationKey, key, pk, pk2);
+                LicenseStore.Save(productId, text, activationKey, key, pk, pk2);
                 return;
             }
-            bool flag = JB.CA(productId, IE.CA(5722), activationKey, string.Empty, string.Empty, string.Empty);
+            bool flag = LicenseStore.Save(productId, StringTable.Get(5722), activationKey, string.Empty, string.Empty, string.Empty);
         }
 
         /// <summary>
@@ -770,13 +772,13 @@ namespace A
         {
             bool qc = false;
             message = "";
-            string text = GB.OA(key, MB.kf(productId));
+            string text = HybridCipher.DecryptString(key, MessageBoxHelper.GetProductKey(productId));
             System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
             xmlDocument.LoadXml(text);
             System.Xml.XmlNodeList xmlNodeList = xmlDocument.GetElementsByTagName(machineElement);
             if (xmlNodeList.Count > 0)
             {
-                if (XB.CA(xmlNodeList[0].InnerText, productId))
+                if (XB.CheckKey(xmlNodeList[0].InnerText, productId))
                 {
                     xmlNodeList = xmlDocument.GetElementsByTagName(productElement);
                     if (xmlNodeList.Count > 0)
@@ -785,28 +787,28 @@ namespace A
                         // reaches the caller.
                         if (System.Int32.Parse(xmlNodeList[0].InnerText) == productId)
                         {
-                            xmlNodeList = xmlDocument.GetElementsByTagName(IE.CA(5393));
+                            xmlNodeList = xmlDocument.GetElementsByTagName(StringTable.Get(5393));
                             if (xmlNodeList.Count > 0)
                             {
                                 byte[] bytes = System.Convert.FromBase64String(xmlNodeList[0].InnerText);
                                 UnicodeEncoding unicodeEncoding = new UnicodeEncoding();
-                                qc = JB.CA(productId, unicodeEncoding.GetString(bytes), string.Empty, key, pk2, pk);
+                                qc = LicenseStore.Save(productId, unicodeEncoding.GetString(bytes), string.Empty, key, pk2, pk);
                                 return qc;
                             }
                         }
                         else
                         {
-                            message = IE.CA(5731);
+                            message = StringTable.Get(5731);
                         }
                     }
                     else
                     {
-                        message = IE.CA(5840);
+                        message = StringTable.Get(5840);
                     }
                 }
                 else
                 {
-                    message = IE.CA(5901);
+                    message = StringTable.Get(5901);
                 }
             }
             return qc;

@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -174,7 +175,7 @@ namespace A
             // pictureBox1
             // 
             resources.ApplyResources(this.pictureBox1, "pictureBox1");
-            this.pictureBox1.Image = UD.BeeLogo48_48;
+            this.pictureBox1.Image = AppResources.BeeLogo48_48;
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.TabStop = false;
             // 
@@ -254,7 +255,7 @@ namespace A
             {
                 if (value)
                 {
-                    this.myStatus.Text = MB.CA(IE.CA(1884));
+                    this.myStatus.Text = MessageBoxHelper.CheckResString(StringTable.Get(1884));
                     this.myDetails.Visible = false;
                 }
             }
@@ -266,26 +267,26 @@ namespace A
         private bool installDefinitions()
         {
             int resultCode;
-            return installDefinitions(out resultCode,0);
+            return MessageBoxHelper.IsOnLine();
         }
 
         /// <summary>
-        /// On success this opens IB.CA and leaves the dialog open. On failure it only shows a
+        /// On success this opens UrlHelper.ShowBuyPage and leaves the dialog open. On failure it only shows a
         /// warning.
         /// </summary>
         private void buttonBuy_Click(object sender, System.EventArgs e)
         {
             if (installDefinitions()) 
             {
-                IB.CA(this, this.myTitle.Text, this.myFormID, this.myHelpKey);
+                UrlHelper.ShowBuyPage(this, this.myTitle.Text, this.myFormID, this.myHelpKey);
                 return;
             }
-            DialogResult result = MessageBox.Show(this, MB.CA(IE.CA(1938)), MB.CA(IE.CA(1961)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            DialogResult result = MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         private void myTitle_Click(object sender, System.EventArgs e)
         {
-            MB.CA(this.myFormID, this.myTitle.Text);
+            MessageBoxHelper.ShowMachineIdDialog(this.myFormID, this.myTitle.Text);
         }
 
         /// <summary>
@@ -302,7 +303,7 @@ namespace A
                 char valueChar = txtString[charAt];
                 if (!Char.IsLetterOrDigit(valueChar) && '-' != valueChar) 
                 {
-                    MessageBox.Show(MB.CA(IE.CA(927)), MB.CA(IE.CA(969)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     e.Cancel = true;
                     return;
                 }
@@ -310,13 +311,13 @@ namespace A
         }
 
         /// <summary>
-        /// IB.ju runs only after the user answers Yes.
+        /// MessageBoxHelper.ResetLicense runs only after the user answers Yes.
         /// </summary>
         private void linkLabelHelp_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            if (DialogResult.Yes == MessageBox.Show(this, MB.CA(IE.CA(1108)), MB.CA(IE.CA(1133)), MessageBoxButtons.YesNo)) 
+            if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo)) 
             {
-                IB.ju(this.myFormID);
+                MessageBoxHelper.ResetLicense(this.myFormID);
             }
         }
     }

@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using Microsoft.Win32;
 using System.Text;
@@ -23,8 +24,8 @@ namespace A
 
         private static long hkeyLocalMachine = 2147483650;
         private static String cachedKey;
-        private static String regKeyPath = IE.CA(7795);
-        private static String keyErrorMessage = IE.CA(7884);
+        private static String regKeyPath = StringTable.Get(7795);
+        private static String keyErrorMessage = StringTable.Get(7884);
         private static bool keyGenerated = false;
         /// <summary>
         /// Weights are indexed by part number: 1 disk serial, 2 CPU id, 3 adapter address, 4
@@ -49,7 +50,7 @@ namespace A
 
             // Each part keeps this initial value when its reader throws, so the key layout is the
             // same whatever fails.
-            String diskSerial = IE.CA(6966), cpuId = IE.CA(6966), macId = IE.CA(6966), productId = IE.CA(6966), missingParts = String.Empty;
+            String diskSerial = StringTable.Get(6966), cpuId = StringTable.Get(6966), macId = StringTable.Get(6966), productId = StringTable.Get(6966), missingParts = String.Empty;
             // Sum of partWeights for each part that came back non-empty. For example, disk plus
             // CPU gives 20 and is accepted, while the adapter alone gives 10 and is rejected.
             int idSweight = 0;
@@ -62,7 +63,7 @@ namespace A
                 {
                     // A part counts as missing both when it is empty and when its reader throws.
                     // Its number is appended to the error text either way.
-                    missingParts += 1.ToString() + IE.CA(6969);
+                    missingParts += 1.ToString() + StringTable.Get(6969);
                 }
                 else
                 {
@@ -71,8 +72,8 @@ namespace A
             }
             catch(Exception ex)
             {
-                MB.CA(IE.CA(6972), ex.Message, context);
-                missingParts += 1.ToString() + IE.CA(6969);
+                MessageBoxHelper.InfoLog(StringTable.Get(6972), ex.Message, context);
+                missingParts += 1.ToString() + StringTable.Get(6969);
 
             }
             try
@@ -80,7 +81,7 @@ namespace A
                 cpuId = GetCPUId(context);
                 if (cpuId.Length == 0)
                 {
-                    missingParts += 2.ToString() + IE.CA(6969);
+                    missingParts += 2.ToString() + StringTable.Get(6969);
                 }
                 else
                 {
@@ -89,8 +90,8 @@ namespace A
             }
             catch(Exception ex)
             {
-                MB.CA(IE.CA(6979), ex.Message, context);
-                missingParts += 2.ToString() + IE.CA(6969);
+                MessageBoxHelper.InfoLog(StringTable.Get(6979), ex.Message, context);
+                missingParts += 2.ToString() + StringTable.Get(6969);
 
             }
             try
@@ -99,7 +100,7 @@ namespace A
 
                 if (macId.Length == 0)
                 {
-                    missingParts += 3.ToString() + IE.CA(6969);
+                    missingParts += 3.ToString() + StringTable.Get(6969);
                 }
                 else
                 {
@@ -109,15 +110,15 @@ namespace A
             }
             catch(Exception ex)
             {
-                MB.CA(IE.CA(6986), ex.Message, context);
-                missingParts += 3.ToString() + IE.CA(6969);
+                MessageBoxHelper.InfoLog(StringTable.Get(6986), ex.Message, context);
+                missingParts += 3.ToString() + StringTable.Get(6969);
             }
             try
             {
                 productId = GetReg(context);
                 if (productId.Length == 0)
                 {
-                    missingParts += 4.ToString() + IE.CA(6969);
+                    missingParts += 4.ToString() + StringTable.Get(6969);
                 }
                 else {
                     idSweight += partWeights[4];
@@ -125,8 +126,8 @@ namespace A
             }
             catch(Exception ex)
             {
-                MB.CA(IE.CA(6993), ex.Message, context);
-                missingParts += 4.ToString() + IE.CA(6969);
+                MessageBoxHelper.InfoLog(StringTable.Get(6993), ex.Message, context);
+                missingParts += 4.ToString() + StringTable.Get(6969);
             }
 
             // With fewer than 20 points nothing is cached, so the next call tries every reader
@@ -138,7 +139,7 @@ namespace A
 
             // Field order must match the indices in partWeights, because CheckKey compares fields
             // by position.
-            String source = IE.CA(7000) + diskSerial + IE.CA(7009) + cpuId + IE.CA(7009) + macId + IE.CA(7009) + productId;
+            String source = StringTable.Get(7000) + diskSerial + StringTable.Get(7009) + cpuId + StringTable.Get(7009) + macId + StringTable.Get(7009) + productId;
             UnicodeEncoding byteConverter = new UnicodeEncoding();
             // UTF-16 bytes wrapped in Base64. CheckKey must decode with the same UnicodeEncoding
             // or the fields will not line up.
@@ -212,15 +213,15 @@ namespace A
 
             // Takes the first character of the assembly's directory after the replacement as the
             // drive letter.
-            string drive = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).Replace(IE.CA(7012), "")[0].ToString();
+            string drive = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).Replace(StringTable.Get(7012), "")[0].ToString();
             if ((drive == "") || (drive == null))
-                drive = IE.CA(7025);
+                drive = StringTable.Get(7025);
 
             try
             {
-                ManagementObject mo = new ManagementObject(IE.CA(7028) + drive + IE.CA(7085));
+                ManagementObject mo = new ManagementObject(StringTable.Get(7028) + drive + StringTable.Get(7085));
                 mo.Get();
-                serial = mo[IE.CA(7090)].ToString();
+                serial = mo[StringTable.Get(7090)].ToString();
                 mo.Dispose();
             }
             catch
@@ -228,29 +229,29 @@ namespace A
                 try
                 {
                     // Second attempt: an explicit scope with privileges off.
-                    ManagementScope scope = new ManagementScope(IE.CA(7127));
+                    ManagementScope scope = new ManagementScope(StringTable.Get(7127));
                     scope.Options.EnablePrivileges = false;
                     scope.Options.Impersonation = System.Management.ImpersonationLevel.Impersonate;
                     scope.Connect();
 
-                    ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(IE.CA(7154) + drive + IE.CA(7211)), null);
+                    ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(StringTable.Get(7154) + drive + StringTable.Get(7211)), null);
                     wmiClass.Get();
-                    serial = wmiClass[IE.CA(7090)].ToString();
+                    serial = wmiClass[StringTable.Get(7090)].ToString();
                     wmiClass.Dispose();
                 }
                 catch
                 {
                     try
                     {
-                        ManagementScope scope = new ManagementScope(IE.CA(7216));
+                        ManagementScope scope = new ManagementScope(StringTable.Get(7216));
                         // Third attempt: the same path with privileges enabled.
                         scope.Options.EnablePrivileges = true;
                         scope.Options.Impersonation = System.Management.ImpersonationLevel.Impersonate;
                         scope.Connect();
 
-                        ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(IE.CA(7154) + drive + IE.CA(7211)), null);
+                        ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(StringTable.Get(7154) + drive + StringTable.Get(7211)), null);
                         wmiClass.Get();
-                        serial = wmiClass[IE.CA(7090)].ToString();
+                        serial = wmiClass[StringTable.Get(7090)].ToString();
                         wmiClass.Dispose();
                     }
                     catch
@@ -258,26 +259,26 @@ namespace A
 
                         try
                         {
-                            ManagementScope scope = new ManagementScope(IE.CA(7216));
+                            ManagementScope scope = new ManagementScope(StringTable.Get(7216));
                             // Fourth and fifth attempts pass 64 and then 32 in the connection
                             // context.
-                            scope.Options.Context.Add(IE.CA(7245), 64);
+                            scope.Options.Context.Add(StringTable.Get(7245), 64);
                             scope.Connect();
 
-                            ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(IE.CA(7154) + drive + IE.CA(7211)), null);
+                            ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(StringTable.Get(7154) + drive + StringTable.Get(7211)), null);
                             wmiClass.Get();
-                            serial = wmiClass[IE.CA(7090)].ToString();
+                            serial = wmiClass[StringTable.Get(7090)].ToString();
                             wmiClass.Dispose();
                         }
                         catch
                         {
-                            ManagementScope scope = new ManagementScope(IE.CA(7216));
-                            scope.Options.Context.Add(IE.CA(7245), 32);
+                            ManagementScope scope = new ManagementScope(StringTable.Get(7216));
+                            scope.Options.Context.Add(StringTable.Get(7245), 32);
                             scope.Connect();
 
-                            ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(IE.CA(7154) + drive + IE.CA(7211)), null);
+                            ManagementObject wmiClass = new ManagementObject(scope, new ManagementPath(StringTable.Get(7154) + drive + StringTable.Get(7211)), null);
                             wmiClass.Get();
-                            serial = wmiClass[IE.CA(7090)].ToString();
+                            serial = wmiClass[StringTable.Get(7090)].ToString();
                             wmiClass.Dispose();
                         }
                     }
@@ -294,7 +295,7 @@ namespace A
         {
             string cpuInfo = string.Empty;
 
-            ObjectQuery q = new ObjectQuery(IE.CA(7290));
+            ObjectQuery q = new ObjectQuery(StringTable.Get(7290));
             try
             {
                 using (System.Management.ManagementObjectSearcher objSearcher = new System.Management.ManagementObjectSearcher())
@@ -303,7 +304,7 @@ namespace A
                     ManagementObjectCollection searcher = objSearcher.Get();
                     foreach (ManagementObject queryObj in searcher)
                     {
-                        cpuInfo = queryObj[IE.CA(7432)].ToString();
+                        cpuInfo = queryObj[StringTable.Get(7432)].ToString();
                         if (cpuInfo.Length > 0)
                         {
                             queryObj.Dispose();
@@ -313,19 +314,19 @@ namespace A
                     }
                     // The replacement is applied only to the value that was kept, not to every
                     // object read.
-                    cpuInfo = cpuInfo.Replace(IE.CA(5493), "");
+                    cpuInfo = cpuInfo.Replace(StringTable.Get(5493), "");
                 }
             }
             catch
             {
-                ManagementScope scope = new ManagementScope(IE.CA(7216));
-                scope.Options.Context.Add(IE.CA(7245), 64);
+                ManagementScope scope = new ManagementScope(StringTable.Get(7216));
+                scope.Options.Context.Add(StringTable.Get(7245), 64);
                 scope.Connect();
                 using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(scope, q))
                 {
                     foreach (ManagementObject queryObj in objSearcher.Get())
                     {
-                        cpuInfo = queryObj[IE.CA(7432)].ToString();
+                        cpuInfo = queryObj[StringTable.Get(7432)].ToString();
                         if (cpuInfo.Length > 0)
                         {
                             queryObj.Dispose();
@@ -333,7 +334,7 @@ namespace A
                         }
                         queryObj.Dispose();
                     }
-                    cpuInfo = cpuInfo.Replace(IE.CA(5493), "");
+                    cpuInfo = cpuInfo.Replace(StringTable.Get(5493), "");
                 }
             }
 
@@ -350,11 +351,11 @@ namespace A
             ManagementObjectCollection MOC = null;
             try
             {
-                ManagementClass cimobject = new ManagementClass(IE.CA(7453));
+                ManagementClass cimobject = new ManagementClass(StringTable.Get(7453));
                 MOC = cimobject.GetInstances();
                 foreach (ManagementObject MO in MOC)
                 {
-                    id = MO.Properties[IE.CA(7484)].Value.ToString();
+                    id = MO.Properties[StringTable.Get(7484)].Value.ToString();
                     if (id.Length > 0)
                     {
                         MO.Dispose();
@@ -365,14 +366,14 @@ namespace A
             }
             catch
             {
-                ManagementScope scope = new ManagementScope(IE.CA(7216));
-                scope.Options.Context.Add(IE.CA(7245), 64);
+                ManagementScope scope = new ManagementScope(StringTable.Get(7216));
+                scope.Options.Context.Add(StringTable.Get(7245), 64);
                 scope.Connect();
-                ManagementClass cimobject2 = new ManagementClass(scope, new ManagementPath(IE.CA(7453)), null);
+                ManagementClass cimobject2 = new ManagementClass(scope, new ManagementPath(StringTable.Get(7453)), null);
                 MOC = cimobject2.GetInstances();
                 foreach (ManagementObject MO in MOC)
                 {
-                    id = MO.Properties[IE.CA(7484)].Value.ToString();
+                    id = MO.Properties[StringTable.Get(7484)].Value.ToString();
                     if (id.Length > 0)
                     {
                         MO.Dispose();
@@ -394,26 +395,26 @@ namespace A
             {
                 if (System.Environment.OSVersion.Version.Major < 6)
                 {
-                    using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(IE.CA(7507), RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey))
+                    using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(StringTable.Get(7507), RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey))
                     {
                         if (rk != null)
                         {
                             foreach (string s in rk.GetSubKeyNames())
                             {
-                                if (s.IndexOf(IE.CA(7528)) == 0)
+                                if (s.IndexOf(StringTable.Get(7528)) == 0)
                                 {
                                     using (RegistryKey skName = rk.OpenSubKey(s, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey))
                                     {
                                         // Assumes the value is binary. A missing value or a
                                         // different type throws and is caught below.
-                                        byte[] bytes = (byte[])skName.GetValue(IE.CA(7551));
+                                        byte[] bytes = (byte[])skName.GetValue(StringTable.Get(7551));
                                         StringBuilder builder = new StringBuilder();
                                         foreach (byte b in bytes)
                                         {
-                                            builder.AppendFormat(IE.CA(7582), b);
+                                            builder.AppendFormat(StringTable.Get(7582), b);
                                         }
-                                        TB decryptor = new TB();
-                                        var decrypted = decryptor.CA(Encoding.ASCII.GetBytes(builder.ToString()));
+                                        Crc32 decryptor = new Crc32();
+                                        var decrypted = decryptor.Compute(Encoding.ASCII.GetBytes(builder.ToString()));
                                         // Only the first four decrypted bytes are used, as an
                                         // unsigned integer in decimal text.
                                         regValue = Convert.ToString(BitConverter.ToUInt32(decrypted, 0));
@@ -427,7 +428,7 @@ namespace A
             }
             catch(Exception ex)
             {
-                MB.CA(IE.CA(7597), ex.Message, context);
+                MessageBoxHelper.InfoLog(StringTable.Get(7597), ex.Message, context);
             }
             if (regValue.Length == 0)
             {
@@ -449,17 +450,17 @@ namespace A
         private static bool Is64BitOperatingSystem(int context)
         {
             bool isWow64 = false;
-            ObjectQuery osQuery = new ObjectQuery(IE.CA(7604));
+            ObjectQuery osQuery = new ObjectQuery(StringTable.Get(7604));
             try
             {
-                using (ManagementObjectSearcher osSearcher = new ManagementObjectSearcher(new ManagementScope(IE.CA(7216)), osQuery))
+                using (ManagementObjectSearcher osSearcher = new ManagementObjectSearcher(new ManagementScope(StringTable.Get(7216)), osQuery))
                 {
                     foreach (ManagementObject osInfo in osSearcher.Get())
                     {
-                        if (osInfo[IE.CA(7675)] != null)
+                        if (osInfo[StringTable.Get(7675)] != null)
                         {
-                            String osArchitecture = osInfo[IE.CA(7675)].ToString();
-                            isWow64 = osArchitecture.IndexOf(IE.CA(7704)) != -1;
+                            String osArchitecture = osInfo[StringTable.Get(7675)].ToString();
+                            isWow64 = osArchitecture.IndexOf(StringTable.Get(7704)) != -1;
                             osInfo.Dispose();
                             break;
                         }
@@ -469,17 +470,17 @@ namespace A
             }
             catch
             {
-                var scope = new ManagementScope(IE.CA(7216));
-                scope.Options.Context.Add(IE.CA(7245), 64);
+                var scope = new ManagementScope(StringTable.Get(7216));
+                scope.Options.Context.Add(StringTable.Get(7245), 64);
                 scope.Connect();
                 using (ManagementObjectSearcher osSearcher = new ManagementObjectSearcher(scope, osQuery))
                 {
                     foreach (ManagementObject osInfo in osSearcher.Get())
                     {
-                        if (osInfo[IE.CA(7675)] != null)
+                        if (osInfo[StringTable.Get(7675)] != null)
                         {
-                            String osArchitecture = osInfo[IE.CA(7675)].ToString();
-                            isWow64 = osArchitecture.IndexOf(IE.CA(7704)) != -1;
+                            String osArchitecture = osInfo[StringTable.Get(7675)].ToString();
+                            isWow64 = osArchitecture.IndexOf(StringTable.Get(7704)) != -1;
                             osInfo.Dispose();
                             break;
                         }
@@ -505,9 +506,9 @@ namespace A
                         String[] valueNames = rk.GetValueNames();
                         foreach (String valueName in valueNames)
                         {
-                            if (valueName.CompareTo(IE.CA(7709)) == 0)
+                            if (valueName.CompareTo(StringTable.Get(7709)) == 0)
                             {
-                                csname = GetString((byte[])rk.GetValue(IE.CA(7709)));
+                                csname = GetString((byte[])rk.GetValue(StringTable.Get(7709)));
                                 break;
                             }
                         }
@@ -515,10 +516,10 @@ namespace A
                         {
                             foreach (String valueName in valueNames)
                             {
-                                if (valueName.CompareTo(IE.CA(7742)) == 0)
+                                if (valueName.CompareTo(StringTable.Get(7742)) == 0)
                                 {
 
-                                    csname = GetString((byte[])rk.GetValue(IE.CA(7742)));
+                                    csname = GetString((byte[])rk.GetValue(StringTable.Get(7742)));
                                     break;
                                 }
                             }
@@ -527,7 +528,7 @@ namespace A
                 }
             }catch(Exception ex) 
             {
-                MB.CA(IE.CA(7777), ex.Message, context);
+                MessageBoxHelper.InfoLog(StringTable.Get(7777), ex.Message, context);
             }
             return csname;
         }
@@ -535,7 +536,7 @@ namespace A
         
         
         /// <summary>
-        /// Formats each byte as text, passes the ASCII of that text through TB.CA, and reads the
+        /// Formats each byte as text, passes the ASCII of that text through Crc32.Compute, and reads the
         /// first four result bytes as a UInt32. Fewer than four decrypted bytes would throw.
         /// </summary>
         private static String GetString(byte[] bytes)
@@ -543,10 +544,10 @@ namespace A
             StringBuilder builder = new StringBuilder();
             foreach (byte b in bytes)
             {
-                builder.AppendFormat(IE.CA(7582), b);
+                builder.AppendFormat(StringTable.Get(7582), b);
             }
-            TB decryptor = new TB();
-            var decrypted = decryptor.CA(Encoding.ASCII.GetBytes(builder.ToString()));
+            Crc32 decryptor = new Crc32();
+            var decrypted = decryptor.Compute(Encoding.ASCII.GetBytes(builder.ToString()));
             return Convert.ToString(BitConverter.ToUInt32(decrypted, 0));
 
         }
@@ -571,14 +572,14 @@ namespace A
                     // lpcbData.
                     int lpcbData = 164;
                     byte[] lpData = new byte[lpcbData];
-                    status = RegQueryValueEx(phkResult, IE.CA(7709), IntPtr.Zero, ref lpType, lpData, ref lpcbData);
+                    status = RegQueryValueEx(phkResult, StringTable.Get(7709), IntPtr.Zero, ref lpType, lpData, ref lpcbData);
                     if (status == 0)
                     {
                         result = GetString(lpData);
                     }
                     else
                     {
-                        status = RegQueryValueEx(phkResult, IE.CA(7742), IntPtr.Zero, ref lpType, lpData, ref lpcbData);
+                        status = RegQueryValueEx(phkResult, StringTable.Get(7742), IntPtr.Zero, ref lpType, lpData, ref lpcbData);
                         if (status == 0)
                         {
                             result = GetString(lpData);
@@ -588,7 +589,7 @@ namespace A
             }
             catch (Exception ex)
             {
-                MB.CA(IE.CA(7786), ex.Message, context);
+                MessageBoxHelper.InfoLog(StringTable.Get(7786), ex.Message, context);
             }
             finally
             {

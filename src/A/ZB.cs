@@ -1,3 +1,4 @@
+using ZalriDor;
 using System;
 using System.Drawing;
 using System.ComponentModel;
@@ -89,36 +90,36 @@ namespace A
 			this.errorTextBox = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
 
-			resources.ApplyResources(this.titleLabel, IE.CA(409));
+			resources.ApplyResources(this.titleLabel, StringTable.Get(409));
 			this.titleLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.titleLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.titleLabel.Name = IE.CA(409);
+			this.titleLabel.Name = StringTable.Get(409);
 			this.titleLabel.Click += new System.EventHandler(this.TitleLabel_Click);
 
-			resources.ApplyResources(this.retryButton, IE.CA(17388));
+			resources.ApplyResources(this.retryButton, StringTable.Get(17388));
 			this.retryButton.DialogResult = System.Windows.Forms.DialogResult.Retry;
 			this.retryButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.retryButton.Name = IE.CA(17388);
+			this.retryButton.Name = StringTable.Get(17388);
 
-			resources.ApplyResources(this.cancelButton, IE.CA(17098));
+			resources.ApplyResources(this.cancelButton, StringTable.Get(17098));
 			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.cancelButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.cancelButton.Name = IE.CA(17098);
+			this.cancelButton.Name = StringTable.Get(17098);
 
-			resources.ApplyResources(this.infoLabel, IE.CA(362));
+			resources.ApplyResources(this.infoLabel, StringTable.Get(362));
 			this.infoLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.infoLabel.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.infoLabel.Name = IE.CA(362);
+			this.infoLabel.Name = StringTable.Get(362);
 
-			resources.ApplyResources(this.errorTextBox, IE.CA(17405));
+			resources.ApplyResources(this.errorTextBox, StringTable.Get(17405));
 			this.errorTextBox.BackColor = System.Drawing.SystemColors.Control;
 			this.errorTextBox.BorderStyle = System.Windows.Forms.BorderStyle.None;
 			this.errorTextBox.ForeColor = System.Drawing.Color.Brown;
-			this.errorTextBox.Name = IE.CA(17405);
+			this.errorTextBox.Name = StringTable.Get(17405);
 			this.errorTextBox.ReadOnly = true;
 
 			this.AcceptButton = this.retryButton;
-			resources.ApplyResources(this, IE.CA(284));
+			resources.ApplyResources(this, StringTable.Get(284));
 			this.BackColor = System.Drawing.SystemColors.Control;
 			this.CancelButton = this.cancelButton;
 			this.ControlBox = false;
@@ -131,7 +132,7 @@ namespace A
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.Name = IE.CA(17541);
+			this.Name = StringTable.Get(17541);
 			this.ShowInTaskbar = false;
 			this.TopMost = true;
 			this.ResumeLayout(false);
@@ -141,7 +142,7 @@ namespace A
 
         private void TitleLabel_Click(object sender, System.EventArgs e)
         {
-			MB.CA(this.messageId, this.titleLabel.Text);
+			MessageBoxHelper.ShowMachineIdDialog(this.messageId, this.titleLabel.Text);
         }
     }
 }

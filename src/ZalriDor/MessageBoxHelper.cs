@@ -15,6 +15,8 @@ using System.Xml;
 using Microsoft.Win32;
 using ZalriDor.Security;
 using ZalriDor.Security.Client.Helpers;
+using ZalriDor.Security.Client.Helpers.Dialogs;
+using A;
 
 namespace ZalriDor
 {
@@ -73,6 +75,8 @@ namespace ZalriDor
 		private static System.Resources.ResourceManager resources = null;
 
 		public static string DefaultLanguage = string.Empty;
+
+		public static string GO = string.Empty;
 
 		public static void InfoLog( string sEventName, string sEventDetail, int iProductId )
 		{
@@ -160,7 +164,7 @@ namespace ZalriDor
 			CheckForResetFile( iProductId );
 			try
 			{
-				SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+				SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 				if( ( bForceProlong ) && ( SubscriptionStatus.IDS_TRIAL_EXPIRED == psSubscriptionResult.Status ) )
 				{
 					psSubscriptionResult.Status = SubscriptionStatus.IDS_TRIAL;
@@ -182,7 +186,7 @@ namespace ZalriDor
 							ShowTrialMessageBox( iProductId, sPackageName, sProductName, psSubscriptionResult.MinutesLeft, sLicenseName, bForceProlong, WinIcon );
 							if( bShowUnlockMessage )
 							{
-								ZalriDorRegistry.SetSubscriptionStatus( iProductId, sPackageName, false );
+								NB.CA( iProductId, sPackageName, false );
 								bResult = true;
 							}
 							else
@@ -195,7 +199,7 @@ namespace ZalriDor
 							bResult = ShowBuyMessageBox( iProductId, sPackageName, sProductName, sLicenseName, false, WinIcon );
 							if( bResult )
 							{
-								bResult = ZalriDorRegistry.SetSubscriptionStatus( iProductId, sPackageName,
+								bResult = NB.CA( iProductId, sPackageName,
 									true );
 							}
 						}
@@ -217,7 +221,7 @@ namespace ZalriDor
 								bResult = RegisterProduct( sProductName, iProductId, sPackageName, sLicenseName, bForceProlong, bForceConnection, out bOfflineActivated, WinIcon );
 								if( bResult )
 								{
-									bResult = ZalriDorRegistry.SetSubscriptionStatus( iProductId, sPackageName,
+									bResult = NB.CA( iProductId, sPackageName,
 										!bOfflineActivated );
 									if( !bResult && bOfflineActivated )
 									{
@@ -256,7 +260,7 @@ namespace ZalriDor
 				string sRequest = BuildSubscriptionRequest( iProductId, sPackageName, sActivationKey );
 				if ( sRequest.Length > 0 )
 				{
-					string sNagText = CryptoHelper.EncryptString( sRequest, GetProductKey( iProductId ) );
+					string sNagText = HybridCipher.EncryptString( sRequest, GetProductKey( iProductId ) );
 					using ( WebClient wc = new WebClient() )
 					{
 						NameValueCollection nvc = new NameValueCollection();
@@ -273,7 +277,7 @@ namespace ZalriDor
 								if ( !ssresp.Expired )
 								{
 									string errMsg;
-									if ( ZalriDorRegistry.Validate( iProductId, ssresp.Certificate,
+									if ( NB.CA( iProductId, ssresp.Certificate,
 										true, out errMsg ) )
 									{
 										suc = true;
@@ -292,9 +296,9 @@ namespace ZalriDor
 					pk.BrowserUrl = sBrowserUrl;
 					try
 					{
-						BuyForm br = new BuyForm();
+						DB br = new DB();
 						br.Text = sTitle;
-						br.SetUrl( pk );
+						br.setBuyWebInfo( pk );
 						DialogResult result = br.ShowDialog();
 					}
 					catch
@@ -318,17 +322,17 @@ namespace ZalriDor
 				ProductID = iProductId,
 				ProductVersion = sPackageName,
 				ActivationKey = sActivationKey,
-				MachineID = MachineInfo.GetMachineId( iProductId )
+				MachineID = XB.GenerateKey( iProductId )
 			} );
-			return CryptoHelper.SignXml( sRequest, GetSigningKey() );
+			return HybridCipher.SignXml( sRequest, GetSigningKey() );
 		}
 
 		private static void ShowTrialMessageBox( int iProductId,
 			string sPackageName, string sProductName, int iTrialMinutes,
 			string sLicenseName, bool bForceProlong, Icon WinIcon )
 		{
-			TrialForm ts = new TrialForm();
-			ts.WinIcon = WinIcon;
+			UB ts = new UB();
+			ts.TitleIcon = WinIcon;
 			string sTitle = sLicenseName;
 			int days = (int)( iTrialMinutes / 60d / 24d );
 			int hours = (int)( ( iTrialMinutes - days * 24 * 60 ) / 60d );
@@ -339,31 +343,30 @@ namespace ZalriDor
 			}
 			string msg = string.Format( MessageBoxHelper.CheckResString( StringTable.Get( 2111 ) ),
 				days, hours, minutes );
-			ts.sTitle = sTitle;
-			ts.sTrialText = msg;
-			ts.sProductName = sProductName;
-			ts.iProductId = iProductId;
-			ts.sPackageName = sPackageName;
-			ts.bForceProlong = bForceProlong;
+			ts.Title = sTitle;
+			ts.Label = msg;
+			ts.FormID = iProductId;
+			ts.HelpKey = sPackageName;
+			ts.HideDetails = bForceProlong;
 			bool bShowAgain = true;
 			while ( bShowAgain )
 			{
 				DialogResult dr1 = ts.ShowDialog();
-				string sRes = ts.sKeyCode;
+				string sRes = ts.Password;
 				if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 				{
-					EnterActivationKeyForm f = new EnterActivationKeyForm();
-					f.WinIcon = WinIcon;
-					f.sName = string.Empty;
-					f.sCompany = string.Empty;
-					f.sEmail = string.Empty;
-					f.iAuthorizations = 0;
-					f.sActivationKey = sRes;
-					f.bIsBuyKey = false;
+					FB f = new FB();
+					f.DialogIcon = WinIcon;
+					f.FirstName = string.Empty;
+					f.LastName = string.Empty;
+					f.Email = string.Empty;
+					f.BirthYear = 0;
+					f.ClassId = sRes;
+					f.AllowAlternate = false;
 					f.Text = f.Text + StringTable.Get( 8418 ) + sProductName;
 					if ( DialogResult.OK == f.ShowDialog() )
 					{
-						sRes = f.sActivationKey;
+						sRes = f.ClassId;
 					}
 				}
 				if ( sRes.Length > 0 && sRes != StringTable.Get( 8425 ) )
@@ -372,10 +375,10 @@ namespace ZalriDor
 					{
 						string msgLeft = string.Format( CheckResString( StringTable.Get( 2214 ) ), sProductName );
 						string msg1 = CheckResString( StringTable.Get( 2235 ) );
-						ZalriDorRegistry.SetKeyCode( iProductId, sRes );
+						NB.CA( iProductId, sRes );
 						if ( ShowRegisteredMessageBox( sProductName, iProductId, sPackageName, days, sLicenseName ) )
 						{
-							SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+							SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 							if ( SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status )
 							{
 								MessageBox.Show( msgLeft, msg1, MessageBoxButtons.OK, MessageBoxIcon.Asterisk );
@@ -401,36 +404,36 @@ namespace ZalriDor
 			string sLicenseName, bool bForceCBCheck, Icon WinIcon )
 		{
 			bool bResult = false;
-			TrialEndedForm f = new TrialEndedForm();
-			f.WinIcon = WinIcon;
-			f.sLicenseName = sLicenseName;
-			f.sProductName = sProductName;
-			f.iProductId = iProductId;
-			f.sPackageName = sPackageName;
-			f.bForceCBCheck = bForceCBCheck;
+			EB f = new EB();
+			f.DialogIcon = WinIcon;
+			f.Title = sLicenseName;
+			f.ExtraInfo = sProductName;
+			f.MessageId = iProductId;
+			f.Detail = sPackageName;
+			f.UseAlternateDescription = bForceCBCheck;
 			DialogResult Result1 = f.ShowDialog();
-			string sRes = f.sKeyCode;
+			string sRes = f.ClassId;
 			if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 			{
-				EnterActivationKeyForm f2 = new EnterActivationKeyForm();
-				f2.WinIcon = WinIcon;
-				f2.sName = string.Empty;
-				f2.sCompany = string.Empty;
-				f2.sEmail = string.Empty;
-				f2.iAuthorizations = 0;
-				f2.sActivationKey = sRes;
-				f2.bIsBuyKey = false;
+				FB f2 = new FB();
+				f2.DialogIcon = WinIcon;
+				f2.FirstName = string.Empty;
+				f2.LastName = string.Empty;
+				f2.Email = string.Empty;
+				f2.BirthYear = 0;
+				f2.ClassId = sRes;
+				f2.AllowAlternate = false;
 				f2.Text = f2.Text + StringTable.Get( 8418 ) + sProductName;
 				if ( DialogResult.OK == f2.ShowDialog() )
 				{
-					sRes = f2.sActivationKey;
+					sRes = f2.ClassId;
 				}
 			}
 			if ( sRes.Length > 0 )
 			{
 				if ( ValidateKeyCode( iProductId, sRes ) )
 				{
-					ZalriDorRegistry.SetKeyCode( iProductId, sRes );
+					NB.CA( iProductId, sRes );
 					bResult = ShowRegisteredMessageBox( sProductName, iProductId, sPackageName, 0, sLicenseName );
 				}
 			}
@@ -456,13 +459,13 @@ namespace ZalriDor
 
 		public static void ShowMachineIdDialog( int iProductId, string sProductName )
 		{
-			MachineIdForm uf2 = new MachineIdForm();
-			uf2.sProductName = sProductName;
+			MachineInfo uf2 = new MachineInfo();
+			uf2.ApplicationTitle = sProductName;
 			try {
-				uf2.sMachineId = string.Format( CheckResString( StringTable.Get( 1556 ) ),
-					iProductId, MachineInfo.GetMachineId( iProductId ) );
+				uf2.MachineInfoText = string.Format( CheckResString( StringTable.Get( 1556 ) ),
+					iProductId, XB.GenerateKey( iProductId ) );
 			} catch ( Exception ee ) {
-				uf2.sMachineId = StringTable.Get( 8434 ) + ee.Message;
+				uf2.MachineInfoText = StringTable.Get( 8434 ) + ee.Message;
 			}
 			DialogResult result = uf2.ShowDialog();
 		}
@@ -673,7 +676,7 @@ namespace ZalriDor
 				sActivationKey = p.sActivationKey;
 			}
 			string sSignature;
-			string NagText = ZalriDorRegistry.CreateCertificateRequest( iProductId, sPackageName, sActivationKey,
+			string NagText = NB.OA( iProductId, sPackageName, sActivationKey,
 				sCompany, sEmail, sName, true, true, out sSignature );
 			if ( NagText.Length > 0 )
 			{
@@ -695,12 +698,12 @@ namespace ZalriDor
 
 				ResetLicense( iProductId );
 
-				URLForm uf = new URLForm();
-				uf.sStringtoencode = sFree;
+				ManualDlg uf = new ManualDlg();
+				uf.Code = sFree;
 				DialogResult result = uf.ShowDialog();
-				if ( uf.sUnlockCode.Length > 10 )
+				if ( uf.ActivateCode.Length > 10 )
 				{
-					if ( ValidateKeyV2( uf.sUnlockCode, iProductId, out sMessage ) )
+					if ( ValidateKeyV2( uf.ActivateCode, iProductId, out sMessage ) )
 					{
 						bResult = true;
 						sMessage = CheckResString( StringTable.Get( 1791 ) );
@@ -744,7 +747,7 @@ namespace ZalriDor
 				{
 					UnicodeEncoding encoding = new UnicodeEncoding();
 					string certificate = encoding.GetString( msBase64Decoded.ToArray() );
-					bresult = ZalriDorRegistry.Validate( iProductId, certificate, false, out sMsg );
+					bresult = NB.CA( iProductId, certificate, false, out sMsg );
 				}
 			}
 			catch
@@ -760,36 +763,36 @@ namespace ZalriDor
 			bool retval = false;
 			sMessage = string.Empty;
 			bOfflineActivated = false;
-			ConnectingForm cf = new ConnectingForm();
+			DlgConnect cf = new DlgConnect();
 			try
 			{
-				EnterActivationKeyForm pp = new EnterActivationKeyForm();
-				pp.WinIcon = WinIcon;
-				pp.sName = sName;
-				pp.sCompany = sCompany;
-				pp.sEmail = sEmail;
-				pp.iAuthorizations = iAuthorizations;
-				pp.sActivationKey = sActivationKey;
+				FB pp = new FB();
+				pp.DialogIcon = WinIcon;
+				pp.FirstName = sName;
+				pp.LastName = sCompany;
+				pp.Email = sEmail;
+				pp.BirthYear = iAuthorizations;
+				pp.ClassId = sActivationKey;
 				pp.Text = pp.Text + StringTable.Get( 8418 ) + sProductName;
 				if ( DialogResult.OK == pp.ShowDialog() )
 				{
-					if ( pp.sActivationKey.Length > 0 )
+					if ( pp.ClassId.Length > 0 )
 					{
-						sActivationKey = pp.sActivationKey;
-						if ( !ValidateKeyCode( iProductId, pp.sActivationKey ) )
+						sActivationKey = pp.ClassId;
+						if ( !ValidateKeyCode( iProductId, pp.ClassId ) )
 						{
 							throw new Exception( CheckResString( StringTable.Get( 1436 ) ) );
 						}
 					}
-					sName = pp.sName;
-					sCompany = pp.sCompany;
-					sEmail = pp.sEmail;
-					iAuthorizations = pp.iAuthorizations;
-					if ( pp.bOfflineActivation || !IsOnLine() )
+					sName = pp.FirstName;
+					sCompany = pp.LastName;
+					sEmail = pp.Email;
+					iAuthorizations = pp.BirthYear;
+					if ( pp.AlternateChosen || !IsOnLine() )
 					{
-						if ( pp.bOfflineActivation )
+						if ( pp.AlternateChosen )
 						{
-							bOfflineActivated = ActivateOffline( iProductId, sPackageName, sName, sCompany, sEmail, pp.sActivationKey, out sMessage );
+							bOfflineActivated = ActivateOffline( iProductId, sPackageName, sName, sCompany, sEmail, pp.ClassId, out sMessage );
 						}
 						else
 						{
@@ -804,17 +807,17 @@ namespace ZalriDor
 						string sRequest;
 						try
 						{
-							UploadUserInfo( iProductId, pp.sName, pp.sCompany, pp.sEmail, pp.iAuthorizations );
+							UploadUserInfo( iProductId, pp.FirstName, pp.LastName, pp.Email, pp.BirthYear );
 						}
 						catch ( Exception e )
 						{
 							InfoLog( StringTable.Get( 3322 ), StringTable.Get( 9078 ) + Environment.NewLine + e.Message, iProductId );
 						}
-						if ( pp.sActivationKey.Length == 0 )
+						if ( pp.ClassId.Length == 0 )
 						{
 							try
 							{
-								sRequest = ZalriDorRegistry.CreateTrialRequest( iProductId, sPackageName, bForceConnection, out sSignature );
+								sRequest = NB.jx( iProductId, sPackageName, bForceConnection, out sSignature );
 							}
 							catch
 							{
@@ -826,7 +829,7 @@ namespace ZalriDor
 						{
 							try
 							{
-								sRequest = ZalriDorRegistry.CreateCertificateRequest( iProductId, sPackageName, pp.sActivationKey,
+								sRequest = NB.OA( iProductId, sPackageName, pp.ClassId,
 									string.Empty, string.Empty, string.Empty, false, false, out sSignature );
 							}
 							catch
@@ -863,9 +866,9 @@ namespace ZalriDor
 							}
 							try
 							{
-								if ( ZalriDorRegistry.Validate( iProductId, sCertificate, true, out sMessage ) )
+								if ( NB.CA( iProductId, sCertificate, true, out sMessage ) )
 								{
-									SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+									SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 									retval = SubscriptionStatus.IDS_TRIAL == psSubscriptionResult.Status || SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status;
 									if ( !retval )
 									{
@@ -907,7 +910,7 @@ namespace ZalriDor
 
 		private static void UploadUserInfo( int iProductId, string sName, string sCompany, string sEmail, int iAuthorizations )
 		{
-			string machineId = MachineInfo.GetMachineId( iProductId );
+			string machineId = XB.GenerateKey( iProductId );
 			UnicodeEncoding ue = new UnicodeEncoding();
 			XmlDocument xd = new XmlDocument();
 			xd.LoadXml( StringTable.Get( 9289 ) );
@@ -931,8 +934,8 @@ namespace ZalriDor
 			xn = xd.CreateNode( XmlNodeType.Element, StringTable.Get( 9376 ), "" );
 			xn.InnerText = iAuthorizations.ToString();
 			xe.AppendChild( xn );
-			string sData = CryptoHelper.SignXml( xd.OuterXml, GetSigningKey() );
-			string ekey = CryptoHelper.EncryptString( sData, GetProductKey( iProductId ) );
+			string sData = HybridCipher.SignXml( xd.OuterXml, GetSigningKey() );
+			string ekey = HybridCipher.EncryptString( sData, GetProductKey( iProductId ) );
 			string sUrl = UrlHelper.GetServiceUrl( iProductId );
 			ZalriDor.Security.com.zalridor.userinfo.UserInformation av = new ZalriDor.Security.com.zalridor.userinfo.UserInformation( sUrl );
 			try
@@ -977,7 +980,7 @@ namespace ZalriDor
 
 		private static void UploadInstallStatus( int iProductId, int iAuthorizations )
 		{
-			string sMachineId = MachineInfo.GetMachineId( iProductId );
+			string sMachineId = XB.GenerateKey( iProductId );
 			XmlDocument xd = new XmlDocument();
 			xd.LoadXml( StringTable.Get( 9505 ) );
 			XmlElement xe = xd.DocumentElement;
@@ -991,8 +994,8 @@ namespace ZalriDor
 			xn = xd.CreateNode( XmlNodeType.Element, StringTable.Get( 9588 ), "" );
 			xn.InnerText = iAuthorizations.ToString();
 			xe.AppendChild( xn );
-			string input = CryptoHelper.SignXml( xd.OuterXml, GetSigningKey() );
-			string ekey = CryptoHelper.EncryptString( input, GetProductKey( iProductId ) );
+			string input = HybridCipher.SignXml( xd.OuterXml, GetSigningKey() );
+			string ekey = HybridCipher.EncryptString( input, GetProductKey( iProductId ) );
 			ZalriDor.Security.com.zalridor.InstallStatus.InstallStatus thr = new ZalriDor.Security.com.zalridor.InstallStatus.InstallStatus( UrlHelper.GetServiceUrl( iProductId ) );
 			if ( thr.Proxy != null )
 			{
@@ -1011,11 +1014,11 @@ namespace ZalriDor
 				sMessage = StringTable.Get( 9599 );
 				return false;
 			}
-			ConnectingForm uf = new ConnectingForm();
+			DlgConnect uf = new DlgConnect();
 			try
 			{
 				string akUrl;
-				string iString2 = ZalriDorRegistry.GetCertificate( iProductId, sPackageName, out akUrl );
+				string iString2 = NB.AA( iProductId, sPackageName, out akUrl );
 				if ( iString2.Length > 0 )
 				{
 					ZalriDor.Security.com.zalridor.certrequest.CertRequest certrequest_ = new ZalriDor.Security.com.zalridor.certrequest.CertRequest( UrlHelper.GetServiceUrl( iProductId ) );
@@ -1027,9 +1030,9 @@ namespace ZalriDor
 					}
 					certrequest_.Timeout = ForceConnection;
 					string sInput = certrequest_.RequestCertificateSHA( iString2, akUrl );
-					if ( ZalriDorRegistry.Validate( iProductId, sInput, true, out sMessage ) )
+					if ( NB.CA( iProductId, sInput, true, out sMessage ) )
 					{
-						SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+						SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 						retval = SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status;
 					}
 				}
@@ -1052,24 +1055,24 @@ namespace ZalriDor
 			bool suc = RequestCertFromServer( iProductId, sPackageName, out sMessage );
 			if ( !suc )
 			{
-				MessageBoxForm mbf = new MessageBoxForm();
-				mbf.sProductName = sProductName;
-				mbf.sMessage = sMessage;
-				mbf.iProductId = iProductId;
+				DlgActivateConnect mbf = new DlgActivateConnect();
+				mbf.AppTitle = sProductName;
+				mbf.ErrorMsg = sMessage;
+				mbf.ProductID = iProductId;
 				int ithirty = (int)( iTrialMinutes / 60d / 24d );
 				int ihours = (int)( ( iTrialMinutes - ithirty * 24 * 60 ) / 60d );
 				int iminutes = iTrialMinutes - ithirty * 24 * 60 - ihours * 60;
 				string timeleft = string.Format( MessageBoxHelper.CheckResString( StringTable.Get( 2111 ) ), ithirty, ihours, iminutes );
-				mbf.sStatusText = timeleft;
-				SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
-				mbf.bHasActivationKey = psSubscriptionResult.ActivationKey.Length > 0;
+				mbf.DaysLeft = timeleft;
+				SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
+				mbf.HasSerialNumber = psSubscriptionResult.ActivationKey.Length > 0;
 				DialogResult result = mbf.ShowDialog();
 
-				if ( mbf.bActivateNow )
+				if ( mbf.ManualRequest )
 				{
 					if ( ActivateOffline( iProductId, sPackageName, string.Empty, string.Empty, string.Empty, psSubscriptionResult.ActivationKey, out sMessage ) )
 					{
-						psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+						psSubscriptionResult = NB.CA( iProductId );
 						suc = SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status || SubscriptionStatus.IDS_TRIAL == psSubscriptionResult.Status;
 					}
 				}
@@ -1083,13 +1086,13 @@ namespace ZalriDor
 							if ( DialogResult.Yes == result )
 							{
 								ShowTrialMessageBox( iProductId, sPackageName, sProductName, ithirty, sLicenseName, false, null );
-								psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+								psSubscriptionResult = NB.CA( iProductId );
 								suc = SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status;
 								result = DialogResult.Cancel;
 							}
 							else
 							{
-								mbf.sMessage = sMessage;
+								mbf.ErrorMsg = sMessage;
 								result = mbf.ShowDialog();
 							}
 						}
@@ -1112,7 +1115,7 @@ namespace ZalriDor
 				ref sEmail, ref iAuthorizations, ref sActivationKey, out bOfflineActivated, WinIcon, sProductName );
 			if ( !bResult )
 			{
-				SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+				SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 				if ( SubscriptionStatus.IDS_TRIAL_EXPIRED == psSubscriptionResult.Status )
 				{
 					if ( !bForceProlong )
@@ -1130,10 +1133,10 @@ namespace ZalriDor
 				}
 				else
 				{
-					RegistrationErrorForm ef = new RegistrationErrorForm();
-					ef.iProductId = iProductId;
-					ef.sProductName = sProductName;
-					ef.sMessage = sMessage;
+					DlgTrialConnect ef = new DlgTrialConnect();
+					ef.ProductID = iProductId;
+					ef.AppTitle = sProductName;
+					ef.ErrorMsg = sMessage;
 					bool bFirstTime = true;
 					while ( !bResult && DialogResult.Retry == ef.ShowDialog() )
 					{
@@ -1148,7 +1151,7 @@ namespace ZalriDor
 						{
 							break;
 						}
-						ef.sMessage = sMessage;
+						ef.ErrorMsg = sMessage;
 					}
 				}
 			}
@@ -1176,7 +1179,7 @@ namespace ZalriDor
 				sb.Append( StringTable.Get( 9830 ) + IsOnLine().ToString() + nl );
 				sb.Append( nl );
 				sb.Append( iProductId.ToString() + nl );
-				sb.Append( MachineInfo.GetMachineId( iProductId ) );
+				sb.Append( XB.GenerateKey( iProductId ) );
 				sb.Append( nl );
 				sb.Append( nl );
 				try
@@ -1199,9 +1202,9 @@ namespace ZalriDor
 				catch
 				{
 				}
-				ErrorMailer mailer = new ErrorMailer();
-				mailer.Initialize( CheckResString( StringTable.Get( 1595 ) ), CheckResString( StringTable.Get( 1595 ) ), false );
-				mailer.Send( CheckResString( StringTable.Get( 1690 ) ), sb.ToString() );
+				SB mailer = new SB();
+				mailer.addTo( CheckResString( StringTable.Get( 1595 ) ), CheckResString( StringTable.Get( 1595 ) ), false );
+				mailer.SendMail( CheckResString( StringTable.Get( 1690 ) ), sb.ToString() );
 			}
 		}
 
@@ -1209,7 +1212,7 @@ namespace ZalriDor
 		{
 			bool bResult = false;
 			int iKeyProductId;
-			if ( KeyCodeParser.TryGetProductId( sKeyCode, out iKeyProductId ) )
+			if ( LicenseKeyParser.TryParse( sKeyCode, out iKeyProductId ) )
 			{
 				bResult = iKeyProductId == iProductId;
 			}
@@ -1234,17 +1237,17 @@ namespace ZalriDor
 
 		public static void ResetLicense( int iProductId )
 		{
-			LicenseManager.Reset( iProductId );
+			LicenseStore.Delete( iProductId );
 		}
 
 		public static byte[] EncryptData( byte[] data )
 		{
-			return CryptoHelper.EncryptBytes( data, GetDataEncryptKey() );
+			return HybridCipher.EncryptBytes( data, GetDataEncryptKey() );
 		}
 
 		public static byte[] DecryptData( byte[] data )
 		{
-			return CryptoHelper.DecryptBytes( data, GetDataDecryptKey() );
+			return HybridCipher.DecryptBytes( data, GetDataDecryptKey() );
 		}
 
 		private static string UnmaskKey( string sEncoded, byte[] mask )
@@ -1303,7 +1306,7 @@ namespace ZalriDor
 					xn.InnerText = iProductId.ToString();
 					xe.AppendChild( xn );
 					xn = xd.CreateNode( XmlNodeType.Element, ElementMachineId, "" );
-					xn.InnerText = MachineInfo.GetMachineId( iProductId );
+					xn.InnerText = XB.GenerateKey( iProductId );
 					xe.AppendChild( xn );
 					xn = xd.CreateNode( XmlNodeType.Element, ElementDays, "" );
 					xn.InnerText = iDays.ToString();
@@ -1317,8 +1320,8 @@ namespace ZalriDor
 					xn = xd.CreateNode( XmlNodeType.Element, ElementFlag, "" );
 					xn.InnerText = bool.TrueString;
 					xe.AppendChild( xn );
-					string sData = CryptoHelper.SignXml( xd.OuterXml, GetSigningKey() );
-					string ekey = CryptoHelper.EncryptString( sData, GetProductKey( iProductId ) );
+					string sData = HybridCipher.SignXml( xd.OuterXml, GetSigningKey() );
+					string ekey = HybridCipher.EncryptString( sData, GetProductKey( iProductId ) );
 					XmlNode response = st.GetNagTextSHA( sData, ekey );
 					XmlDocument rd = new XmlDocument();
 					rd.AppendChild( rd.ImportNode( response, true ) );
@@ -1352,7 +1355,7 @@ namespace ZalriDor
 			{
 				if ( IsOnLine() )
 				{
-					SubscriptionStatusInfo psSubscriptionResult = ZalriDorRegistry.GetSubscriptionStatus( iProductId );
+					SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 					if ( SubscriptionStatus.IDS_TRIAL_EXPIRED != psSubscriptionResult.Status )
 					{
 						ZalriDor.Security.com.zalridor.ServerTime.ServerTime st = new ZalriDor.Security.com.zalridor.ServerTime.ServerTime( UrlHelper.GetServiceUrl( iProductId ) );
@@ -1388,8 +1391,8 @@ namespace ZalriDor
 						catch
 						{
 						}
-						string sData = CryptoHelper.SignXml( xd.OuterXml, GetSigningKey() );
-						string ekey = CryptoHelper.EncryptString( sData, GetProductKey( iProductId ) );
+						string sData = HybridCipher.SignXml( xd.OuterXml, GetSigningKey() );
+						string ekey = HybridCipher.EncryptString( sData, GetProductKey( iProductId ) );
 						XmlNode response = st.CheckForUpdateSHA( sData, ekey );
 						XmlDocument rd = new XmlDocument();
 						rd.AppendChild( rd.ImportNode( response, true ) );

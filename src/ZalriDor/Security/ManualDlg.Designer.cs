@@ -240,12 +240,12 @@ namespace ZalriDor.Security {
 
 		private void cancelBtn_Click(object sender, System.EventArgs e) {
 			if (step4InTextBox.Text.Length == 0) {
-				if (DialogResult.No == MessageBox.Show(Client.Helpers.SecurityHelpers.GetResString("BACKOUTQUESTION"), Client.Helpers.SecurityHelpers.GetResString("BACKOUTTITLE"), MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1)) {
+				if (DialogResult.No == MessageBox.Show(MessageBoxHelper.CheckResString("BACKOUTQUESTION"), MessageBoxHelper.CheckResString("BACKOUTTITLE"), MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1)) {
 					this.Close();
 				}
 			}
 			else {
-				if (DialogResult.Yes == MessageBox.Show(Client.Helpers.SecurityHelpers.GetResString("BACKOUTQUESTION2"), Client.Helpers.SecurityHelpers.GetResString("BACKOUTTITLE2"), MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button2)) {
+				if (DialogResult.Yes == MessageBox.Show(MessageBoxHelper.CheckResString("BACKOUTQUESTION2"), MessageBoxHelper.CheckResString("BACKOUTTITLE2"), MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button2)) {
 					this.Close();
 				}
 			}

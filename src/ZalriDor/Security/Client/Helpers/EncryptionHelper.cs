@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections;
 using System.Globalization;
 using System.Security.Cryptography;
+using A;
 
 namespace ZalriDor.Security.Client.Helpers
 {
@@ -100,7 +101,7 @@ namespace ZalriDor.Security.Client.Helpers
 
 		 static private string GetCRC32(string rawData)
 		{
-			CRC32 crcHash = new CRC32();
+			Crc32 crcHash = new Crc32();
 			return Hash(crcHash, rawData).ToUpper(Culture);
 		}
 

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 using ZalriDor.Security.Client;
-using ZalriDor.Security.Helpers;
+using ZalriDor.Security.Client.Helpers;
 #endregion
 
 namespace ZalriDor.Security.Client.Helpers.Dialogs
@@ -213,7 +213,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 		private void lblProductName_Click(object sender, System.EventArgs e)
 		{
 			// Passes the label text, which AppTitle sets, along with the product ID.
-			SecurityHelpers.ShowMachineInfo(m_iProdID, lblProductName.Text);
+			MessageBoxHelper.ShowMachineIdDialog(m_iProdID, lblProductName.Text);
 		}
 		/// <summary>
 		/// Event handler called when user clicks on remove activation label
@@ -222,9 +222,9 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 		{
 			// The activation file is removed only when the user answers Yes, and the dialog stays
 			// open either way.
-			if(DialogResult.Yes == MessageBox.Show(this, SecurityHelpers.GetResString("MessageRemoveActivation"),
-												SecurityHelpers.GetResString("MessageQuestion"),MessageBoxButtons.YesNo))
-				Security.RemoveActivationFile(m_iProdID);
+			if(DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString("MessageRemoveActivation"),
+												MessageBoxHelper.CheckResString("MessageQuestion"),MessageBoxButtons.YesNo))
+				MessageBoxHelper.ResetLicense(m_iProdID);
 		}
 
 		/// <summary>

@@ -26,26 +26,26 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 		private void m_btnBuy_Click(object sender, System.EventArgs e)
 		{
 			if (true == IsInternetConnected())
-				SecurityHelpers.LaunchBrowser(this, m_strBuyNowURL);
+				MessageBoxHelper.ShowUrl(this, m_strBuyNowURL);
 			else
 			{
-				DialogResult dResult = MessageBox.Show(this, SecurityHelpers.GetResString("STR_MSG_BUYNOW_NONET") ,
-					SecurityHelpers.GetResString("STR_MSG_BUYNOW_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				DialogResult dResult = MessageBox.Show(this, MessageBoxHelper.CheckResString("STR_MSG_BUYNOW_NONET") ,
+					MessageBoxHelper.CheckResString("STR_MSG_BUYNOW_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
 
 		private void m_lblAppName_Click(object sender, System.EventArgs e)
 		{
-			SecurityHelpers.ShowMachineInfo(m_nProdID, m_lblAppName.Text);
+			MessageBoxHelper.ShowMachineIdDialog(m_nProdID, m_lblAppName.Text);
 		}
 
 		private void m_linkResetActivation_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			string strWarning = SecurityHelpers.GetResString("STR_RESET_KEY");
+			string strWarning = MessageBoxHelper.CheckResString("STR_RESET_KEY");
 			DialogResult dResult = MessageBox.Show(this, strWarning ,
-				SecurityHelpers.GetResString("STR_RESET_KEY_CAPTION") , MessageBoxButtons.YesNo);
+				MessageBoxHelper.CheckResString("STR_RESET_KEY_CAPTION") , MessageBoxButtons.YesNo);
 			if (DialogResult.Yes == dResult)
-				Security.RemoveActivationFile(m_nProdID);
+				MessageBoxHelper.ResetLicense(m_nProdID);
 		}
 		#endregion
 		//================================================================
@@ -94,7 +94,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 			set	
 			{	
 				if (value == true)
-					this.m_lblWarnings.Text= SecurityHelpers.GetResString("STR_TRIAL_EXPIRED");
+					this.m_lblWarnings.Text= MessageBoxHelper.CheckResString("STR_TRIAL_EXPIRED");
 			}
 		}
 
@@ -202,7 +202,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 			// m_picBee
 			// 
 			resources.ApplyResources(this.m_picBee, "m_picBee");
-			this.m_picBee.Image = global::ZalriDor.Security.Client.Helpers.Properties.Resources.BeeLogo48_48;
+			this.m_picBee.Image = global::A.AppResources.BeeLogo48_48;
 			this.m_picBee.Name = "m_picBee";
 			this.m_picBee.TabStop = false;
 			// 
@@ -263,8 +263,8 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 				if (Char.IsLetterOrDigit(c) == false)
 					if ('-'!= c)
 					{
-						DialogResult dResult = MessageBox.Show(SecurityHelpers.GetResString("STR_INVALID_KEY_FORMAT"), 
-							SecurityHelpers.GetResString("STR_INVALID_KEY_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						DialogResult dResult = MessageBox.Show(MessageBoxHelper.CheckResString("STR_INVALID_KEY_FORMAT"), 
+							MessageBoxHelper.CheckResString("STR_INVALID_KEY_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						e.Cancel = true;
 						return;
 					}

@@ -149,7 +149,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 		//=====================================
 		private void OnAppTitleClick(object sender, System.EventArgs e)
 		{
-			SecurityHelpers.ShowMachineInfo(m_nProdID, m_lblAppTitle.Text);
+			MessageBoxHelper.ShowMachineIdDialog(m_nProdID, m_lblAppTitle.Text);
 		}
 		//=====================================
 		#endregion
