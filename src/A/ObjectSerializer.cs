@@ -24,7 +24,7 @@ namespace A
         public static T DeserializeObjectFromString(string xml)
         {
             DataContractSerializer serializer = new DataContractSerializer(typeof(T));
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }))
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
             {
                 return serializer.ReadObject(reader) as T;
             }

@@ -16,7 +16,7 @@ namespace A
         /// </summary>
         public static string Language
         {
-            get { return MessageBoxHelper.DefaultLanguage ?? string.Empty; }
+            get { return MessageBoxHelper.DefaultLanguage; }
         }
 
         public static string GetServiceUrl(int productId)

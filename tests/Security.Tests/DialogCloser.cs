@@ -12,10 +12,11 @@ internal static class DialogCloser
 	public static List<string> Run(Action job)
 	{
 		List<string> seen = new List<string>();
+		HashSet<Form> answered = new HashSet<Form>();
 		Timer timer = new Timer { Interval = 300 };
 		timer.Tick += (s, e) =>
 		{
-			foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+			foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && answered.Add(f)).ToList())
 			{
 				seen.Add(form.GetType().Name);
 				form.DialogResult = DialogResult.Cancel;
