@@ -262,7 +262,7 @@ namespace A
         }
 
         /// <summary>
-        /// Uses the two-argument overload with 0 and discards its result code.
+        /// Asks MessageBoxHelper.IsOnLine whether the machine is connected.
         /// </summary>
         private bool installDefinitions()
         {
