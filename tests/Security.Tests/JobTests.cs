@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
 using A;
 using Xunit;
 using ZalriDor;
@@ -80,15 +81,19 @@ public class JobTests
 	}
 
 	[Fact]
-	public void InstallNeedsTheWindowsConnectionCheck()
+	public void InstallRunsToItsEnd()
 	{
-		Assert.Throws<DllNotFoundException>(() => MessageBoxHelper.StartUpSubscriptionManager(ProductId, 1));
+		MessageBoxHelper.StartUpSubscriptionManager(ProductId, 1);
 	}
 
 	[Fact]
-	public void ShowUrlWithoutOwnerSwallowsAFailedStart()
+	public void ShowUrlReportsAFailedStartOnlyToAnOwner()
 	{
-		MessageBoxHelper.ShowUrl(null, "\0");
+		using (Form owner = new Form())
+		{
+			Assert.Equal(new[] { "MessageBoxForm" }, DialogCloser.Run(() => MessageBoxHelper.ShowUrl(owner, "\0")));
+		}
+		Assert.Empty(DialogCloser.Run(() => MessageBoxHelper.ShowUrl(null, "\0")));
 	}
 
 	[Fact]
