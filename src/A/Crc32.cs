@@ -33,7 +33,7 @@ namespace A
                 table = Crc32.BuildTable(polynomial);
                 if (cacheTable)
                 {
-                    tableCache.Add(polynomial, table);
+                    tableCache[polynomial] = table;
                 }
             }
             Initialize();
@@ -120,7 +120,9 @@ namespace A
             {
                 HashCore(array, 0, num);
             }
-            return HashFinal();
+            byte[] result = HashFinal();
+            Initialize();
+            return result;
         }
 
         public byte[] Compute(byte[] buffer)
@@ -131,7 +133,9 @@ namespace A
         public byte[] Compute(byte[] buffer, int offset, int count)
         {
             HashCore(buffer, offset, count);
-            return HashFinal();
+            byte[] result = HashFinal();
+            Initialize();
+            return result;
         }
     }
 }

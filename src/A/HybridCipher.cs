@@ -268,11 +268,11 @@ namespace A
             ICryptoTransform transform = rijndaelManaged.CreateDecryptor(array, array2);
             MemoryStream stream = new MemoryStream(data);
             CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Read);
-            byte[] array3 = new byte[data.Length];
-            int num = cryptoStream.Read(array3, 0, array3.Length);
+            MemoryStream memoryStream = new MemoryStream();
+            cryptoStream.CopyTo(memoryStream);
             cryptoStream.Close();
             stream.Close();
-            return array3;
+            return memoryStream.ToArray();
         }
 
         private static byte[] DecryptWithAes(byte[] data, byte[] keyAndIv)
@@ -291,11 +291,11 @@ namespace A
             ICryptoTransform transform = aesCryptoServiceProvider.CreateDecryptor(array, array2);
             MemoryStream stream = new MemoryStream(data);
             CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Read);
-            byte[] array3 = new byte[data.Length];
-            int num = cryptoStream.Read(array3, 0, array3.Length);
+            MemoryStream memoryStream = new MemoryStream();
+            cryptoStream.CopyTo(memoryStream);
             cryptoStream.Close();
             stream.Close();
-            return array3;
+            return memoryStream.ToArray();
         }
 
         private static byte[] ComputeDigest(byte[] data)

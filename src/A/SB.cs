@@ -119,15 +119,21 @@ namespace A
             myMessage.files = GetToRecipArray(
                 out myMessage.fileCount);
             // Send the message...
-            dwErrCode = MAPISendMail(	new IntPtr(),
-                                     new IntPtr(),
-                                     myMessage,
-                                     MAPI_DIALOG,
-                                     0);
-            // Cleanup must run before Reset, because it reads myMessage's pointers and counts, and
-            // Reset sets myMessage to null.
-            Cleanup();
-            Reset();
+            try
+            {
+                dwErrCode = MAPISendMail(	new IntPtr(),
+                                         new IntPtr(),
+                                         myMessage,
+                                         MAPI_DIALOG,
+                                         0);
+            }
+            finally
+            {
+                // Cleanup must run before Reset, because it reads myMessage's pointers and counts, and
+                // Reset sets myMessage to null.
+                Cleanup();
+                Reset();
+            }
         }
         /// <summary>
         /// Returns IntPtr.Zero with a count of 0 when there are no attachments or more than 100.
@@ -152,7 +158,7 @@ namespace A
             // The same value serves every entry.
             asd3.position = -1;
 
-            int fileArrayPtr = (int) fileArray ;
+            IntPtr fileArrayPtr = fileArray ;
             for (int i=0;  i<toList.Count ; i++) 
             {
                 String name = (String)toList[i];
@@ -181,7 +187,7 @@ namespace A
 
             int recipSize = Marshal.SizeOf(typeof (Recipient));
             IntPtr recipArray = Marshal.AllocHGlobal(fromList.Count*recipSize);
-            int recipArrayPtr = (int) recipArray;
+            IntPtr recipArrayPtr = recipArray;
             for (int i = 0; i < fromList.Count; i++)
             {
                 Marshal.StructureToPtr(fromList[i] as Recipient, (IntPtr)recipArrayPtr, false);
@@ -259,7 +265,7 @@ namespace A
 
                 int recipsize = Marshal.SizeOf(recipdesctype);
 
-                int recipptr = (Int32) myMessage.recips;
+                IntPtr recipptr = myMessage.recips;
 
                 // DestroyStructure frees the strings that StructureToPtr allocated for each entry.
                 // It relies on recipCount matching the number of entries written.
@@ -280,7 +286,7 @@ namespace A
                 
                 int filedescsize = Marshal.SizeOf(filedesctype);
 
-                int fileptr = (Int32) myMessage.files;
+                IntPtr fileptr = myMessage.files;
 
                 // The same rule applies here: fileCount must equal the number of MapiFileDesc
                 // entries written.

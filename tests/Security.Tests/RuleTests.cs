@@ -23,7 +23,7 @@ public class RuleTests
 		byte[] data = Encoding.UTF8.GetBytes("licence data");
 		byte[] encrypted = HybridCipher.EncryptBytes(data, KeyXml);
 		byte[] decrypted = HybridCipher.DecryptBytes(encrypted, KeyXml);
-		Assert.Equal(data, new ArraySegment<byte>(decrypted, 0, data.Length));
+		Assert.Equal(data, decrypted);
 		Assert.Equal("text", HybridCipher.DecryptString(HybridCipher.EncryptString("text", KeyXml), KeyXml));
 
 		encrypted[encrypted.Length - 1] ^= 1;
@@ -53,6 +53,26 @@ public class RuleTests
 
 		document.GetElementsByTagName("id")[0].InnerText = "8";
 		Assert.False(signed.CheckSignature(rsa));
+	}
+
+	[Fact]
+	public void Crc32StartsAfreshOnEachCompute()
+	{
+		byte[] data = Encoding.ASCII.GetBytes("machine");
+		Crc32 crc = new Crc32();
+		byte[] first = crc.Compute(data);
+		Assert.Equal(first, crc.Compute(data));
+		Assert.Equal(first, crc.Compute(new MemoryStream(data)));
+	}
+
+	[Fact]
+	public void ErrorReportMailMarshalsItsListsAndReachesTheMailCall()
+	{
+		// This machine has no MAPI32.DLL, so a mail that gets as far as the native call ends there.
+		SB mailer = new SB();
+		mailer.addTo("support", "support@localhost", false);
+		mailer.addCC("report.txt", "report.txt");
+		Assert.Throws<DllNotFoundException>(() => mailer.SendMail("subject", "text"));
 	}
 
 	[Fact]
