@@ -11,8 +11,10 @@ using ZalriDor.Security;
 
 /// <summary>
 /// The rules that the jobs rest on: the cipher and signatures, the activation blob, the status
-/// scan and the key format.
+/// scan and the key format. One of them builds a dialog, so they share the dialog tests' collection:
+/// Mono's Windows Forms and its drawing library are not safe to use from two threads at once.
 /// </summary>
+[Collection("dialogs")]
 public class RuleTests
 {
 	private static readonly string KeyXml = new RSACryptoServiceProvider(1024).ToXmlString(true);
