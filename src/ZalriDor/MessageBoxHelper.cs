@@ -1202,7 +1202,7 @@ namespace ZalriDor
 				catch
 				{
 				}
-				SB mailer = new SB();
+				MapiMailer mailer = new MapiMailer();
 				mailer.addTo( CheckResString( StringTable.Get( 1595 ) ), CheckResString( StringTable.Get( 1595 ) ), false );
 				mailer.SendMail( CheckResString( StringTable.Get( 1690 ) ), sb.ToString() );
 			}

@@ -71,9 +71,9 @@ public class RuleTests
 	public void ErrorReportMailMarshalsItsListsAndReachesTheMailCall()
 	{
 		// This machine has no MAPI32.DLL, so a mail that gets as far as the native call ends there.
-		SB mailer = new SB();
+		MapiMailer mailer = new MapiMailer();
 		mailer.addTo("support", "support@localhost", false);
-		mailer.addCC("report.txt", "report.txt");
+		mailer.addAttachment("report.txt", "report.txt");
 		Assert.Throws<DllNotFoundException>(() => mailer.SendMail("subject", "text"));
 	}
 

@@ -8,13 +8,13 @@ namespace A
     /// <summary>
     /// Sends mail with file attachments through Simple MAPI.
     /// </summary>
-	public class SB
+	public class MapiMailer
     {
         /// <summary>
         /// Sends one message through the system mail client, with recipients added by addTo and
-        /// file attachments added by addCC. All state is cleared after every SendMail.
+        /// file attachments added by addAttachment. All state is cleared after every SendMail.
         /// </summary>
-        public SB()
+        public MapiMailer()
         {
         }
 
@@ -48,9 +48,9 @@ namespace A
         public const int    MAPI_CC = 0x00000002;
 
         public const int	MAPI_SENT = 0x00000004;
-        ArrayList toList = new ArrayList();
-        ArrayList toListAddress = new ArrayList();
-        ArrayList fromList = new ArrayList();
+        ArrayList attachmentPaths = new ArrayList();
+        ArrayList attachmentNames = new ArrayList();
+        ArrayList recipients = new ArrayList();
 
         private MapiMessage	myMessage = null;
         private int dwErrCode;
@@ -62,22 +62,20 @@ namespace A
         private const int	RECIP_BCC = 0x00000003;
 
         /// <summary>
-        /// The entry becomes a file attachment, not a recipient. The name goes into MapiFileDesc's
-        /// fourth field, where Simple MAPI reads the path of the file to attach, and the address
-        /// goes into the field after it.
+        /// Simple MAPI attaches the file at pathName and shows it under fileName.
         /// </summary>
-        public void addCC(string name, string address) 
+        public void addAttachment(string pathName, string fileName) 
         {
-            toList.Add(name);
-            toListAddress.Add(address);
+            attachmentPaths.Add(pathName);
+            attachmentNames.Add(fileName);
 
         }
         /// <summary>
         /// This returns the live attachment list, not a copy, and Reset clears it.
         /// </summary>
-        public ArrayList getCC() 
+        public ArrayList getAttachments() 
         {
-            return this.toList;
+            return this.attachmentPaths;
         }
     
         /// <summary>
@@ -96,7 +94,7 @@ namespace A
             }
             o.name = name;
             o.address = address;
-            this.fromList.Add(o);
+            this.recipients.Add(o);
         }
 
         //  Public Functions
@@ -110,13 +108,13 @@ namespace A
             myMessage.subject = subject;
             myMessage.noteText = text;
 
-            // GetFromRecipArray builds the recipients from addTo, and GetToRecipArray builds the
-            // attachments from addCC. Each one also fills in the count that Simple MAPI reads next
-            // to its pointer.
-            myMessage.recips = GetFromRecipArray(
+            // GetRecipientArray builds the recipients from addTo, and GetAttachmentArray builds
+            // the attachments from addAttachment. Each one also fills in the count that Simple MAPI
+            // reads next to its pointer.
+            myMessage.recips = GetRecipientArray(
                 out myMessage.recipCount);
 
-            myMessage.files = GetToRecipArray(
+            myMessage.files = GetAttachmentArray(
                 out myMessage.fileCount);
             // Send the message...
             try
@@ -139,62 +137,61 @@ namespace A
         /// Returns IntPtr.Zero with a count of 0 when there are no attachments or more than 100.
         /// The message then goes out without any files.
         /// </summary>
-        private IntPtr GetToRecipArray(out int recipCount)
+        private IntPtr GetAttachmentArray(out int fileCount)
         {
-            recipCount = 0;
-            if(this.toList == null) 
+            fileCount = 0;
+            if(this.attachmentPaths == null) 
             {
                 return IntPtr.Zero;
             }
-            int msgRecipsSize = ( int )Marshal.SizeOf( typeof( MapiFileDesc ) );
-            if (this.toList.Count <= 0 || this.toList.Count> 100) 
+            int fileDescSize = Marshal.SizeOf( typeof( MapiFileDesc ) );
+            if (this.attachmentPaths.Count <= 0 || this.attachmentPaths.Count> 100) 
             {
                 return IntPtr.Zero;
             }
             // Cleanup frees this unmanaged block after the send.
-            IntPtr fileArray = Marshal.AllocHGlobal(toList.Count * msgRecipsSize);
-            MapiFileDesc asd3 = new MapiFileDesc();
+            IntPtr fileArray = Marshal.AllocHGlobal(attachmentPaths.Count * fileDescSize);
+            MapiFileDesc fileDesc = new MapiFileDesc();
             // A position of -1 tells Simple MAPI not to place the attachment inside the body text.
             // The same value serves every entry.
-            asd3.position = -1;
+            fileDesc.position = -1;
 
             IntPtr fileArrayPtr = fileArray ;
-            for (int i=0;  i<toList.Count ; i++) 
+            for (int i=0;  i<attachmentPaths.Count ; i++) 
             {
-                String name = (String)toList[i];
-                asd3.address = (String)toListAddress[i];
-                asd3.name = name;
+                fileDesc.pathName = (String)attachmentPaths[i];
+                fileDesc.fileName = (String)attachmentNames[i];
 
                 // fDeleteOld is false because the block comes straight from AllocHGlobal and holds
                 // no strings that would need freeing.
-                Marshal.StructureToPtr(asd3, (IntPtr) fileArrayPtr, false);
-                fileArrayPtr += msgRecipsSize;
+                Marshal.StructureToPtr(fileDesc, fileArrayPtr, false);
+                fileArrayPtr += fileDescSize;
             }
-            recipCount = toList.Count;
+            fileCount = attachmentPaths.Count;
             return fileArray;
         }
         /// <summary>
         /// With no recipients this returns IntPtr.Zero and 0, and the user picks recipients in the
         /// compose dialog.
         /// </summary>
-        private IntPtr GetFromRecipArray(out int recipCount)
+        private IntPtr GetRecipientArray(out int recipCount)
         {
             recipCount = 0;
-            if (this.fromList.Count == 0)
+            if (this.recipients.Count == 0)
             {
                 return IntPtr.Zero;
             }
 
             int recipSize = Marshal.SizeOf(typeof (Recipient));
-            IntPtr recipArray = Marshal.AllocHGlobal(fromList.Count*recipSize);
+            IntPtr recipArray = Marshal.AllocHGlobal(recipients.Count*recipSize);
             IntPtr recipArrayPtr = recipArray;
-            for (int i = 0; i < fromList.Count; i++)
+            for (int i = 0; i < recipients.Count; i++)
             {
-                Marshal.StructureToPtr(fromList[i] as Recipient, (IntPtr)recipArrayPtr, false);
+                Marshal.StructureToPtr(recipients[i] as Recipient, recipArrayPtr, false);
                 recipArrayPtr += recipSize;
             }
 
-            recipCount = fromList.Count;
+            recipCount = recipients.Count;
             return recipArray;
         }
         //
@@ -228,14 +225,13 @@ namespace A
             internal class MapiFileDesc
         {
             /// <summary>
-            /// The field order mirrors Simple MAPI's MapiFileDesc, so name and address land in the
-            /// path and file name slots.
+            /// The field order mirrors Simple MAPI's MapiFileDesc.
             /// </summary>
             public int		reserved;		  
             public int		flags;		      
             public int		position;        
-            public string   name;   
-            public string   address;         
+            public string   pathName;   
+            public string   fileName;         
             public IntPtr	pbExtension = IntPtr.Zero;           
         }
 
@@ -271,7 +267,7 @@ namespace A
                 // It relies on recipCount matching the number of entries written.
                 for (int ix = 0; ix < myMessage.recipCount; ix++)
                 {
-                    Marshal.DestroyStructure((IntPtr) recipptr, recipdesctype);
+                    Marshal.DestroyStructure(recipptr, recipdesctype);
 
                     recipptr += recipsize;
                 }
@@ -292,7 +288,7 @@ namespace A
                 // entries written.
                 for (int ix = 0; ix < myMessage.fileCount; ix++)
                 {
-                    Marshal.DestroyStructure((IntPtr) fileptr, filedesctype);
+                    Marshal.DestroyStructure(fileptr, filedesctype);
 
                     fileptr += filedescsize;
                 }
@@ -306,9 +302,9 @@ namespace A
         /// </summary>
         public void Reset() 
         {
-            this.toList.Clear();
-            this.toListAddress.Clear();
-            this.fromList.Clear();
+            this.attachmentPaths.Clear();
+            this.attachmentNames.Clear();
+            this.recipients.Clear();
             myMessage = null;
         }
 	}
