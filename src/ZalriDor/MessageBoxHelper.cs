@@ -331,7 +331,7 @@ namespace ZalriDor
 			string sPackageName, string sProductName, int iTrialMinutes,
 			string sLicenseName, bool bForceProlong, Icon WinIcon )
 		{
-			UB ts = new UB();
+			TrialForm ts = new TrialForm();
 			ts.TitleIcon = WinIcon;
 			string sTitle = sLicenseName;
 			int days = (int)( iTrialMinutes / 60d / 24d );
@@ -344,15 +344,15 @@ namespace ZalriDor
 			string msg = string.Format( MessageBoxHelper.CheckResString( StringTable.Get( 2111 ) ),
 				days, hours, minutes );
 			ts.Title = sTitle;
-			ts.Label = msg;
-			ts.FormID = iProductId;
+			ts.TrialText = msg;
+			ts.ProductID = iProductId;
 			ts.HelpKey = sPackageName;
 			ts.HideDetails = bForceProlong;
 			bool bShowAgain = true;
 			while ( bShowAgain )
 			{
 				DialogResult dr1 = ts.ShowDialog();
-				string sRes = ts.Password;
+				string sRes = ts.ActivationKey;
 				if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 				{
 					FB f = new FB();
@@ -404,15 +404,15 @@ namespace ZalriDor
 			string sLicenseName, bool bForceCBCheck, Icon WinIcon )
 		{
 			bool bResult = false;
-			EB f = new EB();
+			TrialEndedForm f = new TrialEndedForm();
 			f.DialogIcon = WinIcon;
 			f.Title = sLicenseName;
-			f.ExtraInfo = sProductName;
-			f.MessageId = iProductId;
-			f.Detail = sPackageName;
+			f.AppTitle = sProductName;
+			f.ProductID = iProductId;
+			f.HelpKey = sPackageName;
 			f.UseAlternateDescription = bForceCBCheck;
 			DialogResult Result1 = f.ShowDialog();
-			string sRes = f.ClassId;
+			string sRes = f.ActivationKey;
 			if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 			{
 				FB f2 = new FB();

@@ -7,7 +7,7 @@ using ZalriDor.Security.Client.Helpers;
 
 namespace A
 {
-	public partial class UB : System.Windows.Forms.Form
+	public partial class TrialForm : System.Windows.Forms.Form
 	{
         private System.Windows.Forms.Label myLabel;
         private System.Windows.Forms.Label myTitle;
@@ -18,26 +18,26 @@ namespace A
         private System.Windows.Forms.LinkLabel linkLabelHelp;
         private string myDownloadURL;
         private string myHelpKey;
-        private int myFormID;
+        private int myProductID;
         private Label myDetails;
         private Label myDetailsURL;
         private System.Windows.Forms.Label myStatus;
         private PictureBox pictureBox1;
         private System.ComponentModel.Container components = null;
-        public UB()
+        public TrialForm()
         {
             InitializeComponent();
         }
 
         /// <summary>
-        /// FormID and HelpKey should be set before showing the dialog. The Buy, title and help
+        /// ProductID and HelpKey should be set before showing the dialog. The Buy, title and help
         /// handlers pass them on, and they default to 0 and null.
         /// </summary>
-        public int FormID
+        public int ProductID
         {
             set
             {
-                this.myFormID = value;
+                this.myProductID = value;
             }
         }
 
@@ -86,7 +86,7 @@ namespace A
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UB));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TrialForm));
             this.myLabel = new System.Windows.Forms.Label();
             this.myTitle = new System.Windows.Forms.Label();
             this.myStatus = new System.Windows.Forms.Label();
@@ -179,7 +179,7 @@ namespace A
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.TabStop = false;
             // 
-            // UB
+            // TrialForm
             // 
             this.AcceptButton = this.buttonOK;
             resources.ApplyResources(this, "$this");
@@ -213,7 +213,7 @@ namespace A
         /// The text is trimmed and checked only by the Validating handler, so it is the raw text if
         /// validation never ran.
         /// </summary>
-        public string Password 
+        public string ActivationKey 
         {
             get 
             {
@@ -238,7 +238,7 @@ namespace A
             }
         }
 
-        public string Label 
+        public string TrialText 
         {
             set 
             {
@@ -264,9 +264,8 @@ namespace A
         /// <summary>
         /// Asks MessageBoxHelper.IsOnLine whether the machine is connected.
         /// </summary>
-        private bool installDefinitions()
+        private bool IsOnLine()
         {
-            int resultCode;
             return MessageBoxHelper.IsOnLine();
         }
 
@@ -276,9 +275,9 @@ namespace A
         /// </summary>
         private void buttonBuy_Click(object sender, System.EventArgs e)
         {
-            if (installDefinitions()) 
+            if (IsOnLine()) 
             {
-                UrlHelper.ShowBuyPage(this, this.myTitle.Text, this.myFormID, this.myHelpKey);
+                UrlHelper.ShowBuyPage(this, this.myTitle.Text, this.myProductID, this.myHelpKey);
                 return;
             }
             DialogResult result = MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -286,7 +285,7 @@ namespace A
 
         private void myTitle_Click(object sender, System.EventArgs e)
         {
-            MessageBoxHelper.ShowMachineIdDialog(this.myFormID, this.myTitle.Text);
+            MessageBoxHelper.ShowMachineIdDialog(this.myProductID, this.myTitle.Text);
         }
 
         /// <summary>
@@ -317,7 +316,7 @@ namespace A
         {
             if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo)) 
             {
-                MessageBoxHelper.ResetLicense(this.myFormID);
+                MessageBoxHelper.ResetLicense(this.myProductID);
             }
         }
     }

@@ -8,26 +8,26 @@ using System.Web;
 namespace A
 {
 	/// <summary>
-	/// Dialog used to enter a class ID.
+	/// Shown when the trial has ended: opens the buy page or takes an activation key.
 	/// </summary>
-	public partial class EB : Form
+	public partial class TrialEndedForm : Form
 	{
-		private string extraInfo;
-		private int messageId;
-		private string detail;
+		private string appTitle;
+		private int productID;
+		private string helpKey;
 		private System.Windows.Forms.Label captionLabel;
-		private System.Windows.Forms.Button sendButton;
-		private System.Windows.Forms.TextBox classIdTextBox;
+		private System.Windows.Forms.Button buyButton;
+		private System.Windows.Forms.TextBox activationKeyTextBox;
 		private System.Windows.Forms.Button okButton;
 		private System.Windows.Forms.Label infoLabel;
 		private System.Windows.Forms.Label titleLabel;
 		private System.Windows.Forms.Label descriptionLabel;
-		private System.Windows.Forms.LinkLabel termsLink;
+		private System.Windows.Forms.LinkLabel resetLicenseLink;
 		private System.Windows.Forms.Label noteLabel;
 		private System.Windows.Forms.PictureBox logoPictureBox;
 		private System.ComponentModel.Container components;
 
-		public EB()
+		public TrialEndedForm()
 		{
 			//
 			// Required for Windows Form Designer support
@@ -35,19 +35,19 @@ namespace A
 			InitializeComponent();
 		}
 
-		public int MessageId
+		public int ProductID
 		{
 			set
 			{
-				messageId = value;
+				productID = value;
 			}
 		}
 
-		public string Detail
+		public string HelpKey
 		{
 			set
 			{
-				detail = value;
+				helpKey = value;
 			}
 		}
 
@@ -97,15 +97,15 @@ namespace A
 		/// </summary>
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EB));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TrialEndedForm));
 			this.captionLabel = new System.Windows.Forms.Label();
-			this.sendButton = new System.Windows.Forms.Button();
-			this.classIdTextBox = new System.Windows.Forms.TextBox();
+			this.buyButton = new System.Windows.Forms.Button();
+			this.activationKeyTextBox = new System.Windows.Forms.TextBox();
 			this.okButton = new System.Windows.Forms.Button();
 			this.infoLabel = new System.Windows.Forms.Label();
 			this.titleLabel = new System.Windows.Forms.Label();
 			this.descriptionLabel = new System.Windows.Forms.Label();
-			this.termsLink = new System.Windows.Forms.LinkLabel();
+			this.resetLicenseLink = new System.Windows.Forms.LinkLabel();
 			this.noteLabel = new System.Windows.Forms.Label();
 			this.logoPictureBox = new System.Windows.Forms.PictureBox();
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
@@ -116,14 +116,14 @@ namespace A
 			this.captionLabel.ForeColor = System.Drawing.SystemColors.ControlText;
 			this.captionLabel.Name = StringTable.Get(362);
 
-			resources.ApplyResources(this.sendButton, StringTable.Get(17287));
-			this.sendButton.ForeColor = System.Drawing.SystemColors.ControlText;
-			this.sendButton.Name = StringTable.Get(17287);
-			this.sendButton.Click += new System.EventHandler(this.SendButton_Click);
+			resources.ApplyResources(this.buyButton, StringTable.Get(17287));
+			this.buyButton.ForeColor = System.Drawing.SystemColors.ControlText;
+			this.buyButton.Name = StringTable.Get(17287);
+			this.buyButton.Click += new System.EventHandler(this.BuyButton_Click);
 
-			resources.ApplyResources(this.classIdTextBox, StringTable.Get(17268));
-			this.classIdTextBox.Name = StringTable.Get(17268);
-			this.classIdTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ClassIdTextBox_Validating);
+			resources.ApplyResources(this.activationKeyTextBox, StringTable.Get(17268));
+			this.activationKeyTextBox.Name = StringTable.Get(17268);
+			this.activationKeyTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ActivationKeyTextBox_Validating);
 
 			resources.ApplyResources(this.okButton, StringTable.Get(17245));
 			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
@@ -146,12 +146,12 @@ namespace A
 			this.descriptionLabel.ForeColor = System.Drawing.Color.Brown;
 			this.descriptionLabel.Name = StringTable.Get(17187);
 
-			resources.ApplyResources(this.termsLink, StringTable.Get(17300));
-			this.termsLink.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
-			this.termsLink.LinkColor = System.Drawing.SystemColors.HotTrack;
-			this.termsLink.Name = StringTable.Get(17300);
-			this.termsLink.TabStop = true;
-			this.termsLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TermsLink_LinkClicked);
+			resources.ApplyResources(this.resetLicenseLink, StringTable.Get(17300));
+			this.resetLicenseLink.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
+			this.resetLicenseLink.LinkColor = System.Drawing.SystemColors.HotTrack;
+			this.resetLicenseLink.Name = StringTable.Get(17300);
+			this.resetLicenseLink.TabStop = true;
+			this.resetLicenseLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ResetLicenseLink_LinkClicked);
 
 			resources.ApplyResources(this.noteLabel, StringTable.Get(375));
 			this.noteLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
@@ -169,10 +169,10 @@ namespace A
 			this.ControlBox = false;
 			this.Controls.Add(this.logoPictureBox);
 			this.Controls.Add(this.noteLabel);
-			this.Controls.Add(this.termsLink);
+			this.Controls.Add(this.resetLicenseLink);
 			this.Controls.Add(this.captionLabel);
-			this.Controls.Add(this.sendButton);
-			this.Controls.Add(this.classIdTextBox);
+			this.Controls.Add(this.buyButton);
+			this.Controls.Add(this.activationKeyTextBox);
 			this.Controls.Add(this.okButton);
 			this.Controls.Add(this.infoLabel);
 			this.Controls.Add(this.titleLabel);
@@ -190,22 +190,22 @@ namespace A
         #endregion
 
         /// <summary>
-        /// Get the class ID.
+        /// Get the activation key.
         /// </summary>
-        public string ClassId
+        public string ActivationKey
 		{
 			get
 			{
 				// Holds the trimmed text once the box's Validating handler has run.
-				return classIdTextBox.Text;
+				return activationKeyTextBox.Text;
 			}
 		}
 
-		public string ExtraInfo
+		public string AppTitle
 		{
 			set
 			{
-				extraInfo = value;
+				appTitle = value;
 			}
 		}
 
@@ -215,35 +215,33 @@ namespace A
 			{
 				this.Text = value;
 				// Caption and label get the same text. TitleLabel_Click passes the label text on
-				// with messageId.
+				// with productID.
 				titleLabel.Text = value;
 			}
 		}
 
 		/// <summary>
-		/// Validate the fields.
+		/// Asks MessageBoxHelper.IsOnLine whether the machine is connected.
 		/// </summary>
-		/// <returns>True if input is valid.</returns>
-		private bool IsInputValid()
+		private bool IsOnLine()
 		{
-			int ignore;
 			return MessageBoxHelper.IsOnLine();
 		}
 
 		/// <summary>
-		/// Send button event handler.
+		/// Buy button event handler.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Container with event arguments.</param>
-		private void SendButton_Click(object sender, System.EventArgs e)
+		private void BuyButton_Click(object sender, System.EventArgs e)
 		{
-			if (this.IsInputValid())
+			if (this.IsOnLine())
 			{
-				UrlHelper.ShowBuyPage(this, this.titleLabel.Text, this.messageId, this.detail);
+				UrlHelper.ShowBuyPage(this, this.titleLabel.Text, this.productID, this.helpKey);
 			}
 			else
 			{
-				// Invalid input only warns and leaves the dialog open for correction.
+				// Offline, this only warns and leaves the dialog open.
 				MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 		}
@@ -255,34 +253,34 @@ namespace A
 		/// <param name="e">Event arguments.</param>
 		private void TitleLabel_Click(object sender, System.EventArgs e)
 		{
-			MessageBoxHelper.ShowMachineIdDialog(this.messageId, this.titleLabel.Text);
+			MessageBoxHelper.ShowMachineIdDialog(this.productID, this.titleLabel.Text);
 		}
 
 		/// <summary>
-		/// Event handler for terms links.
+		/// Event handler for the reset licence link.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Event args.</param>
-		private void TermsLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		private void ResetLicenseLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			// The terms action runs only after the user confirms with Yes.
+			// The licence is reset only after the user confirms with Yes.
 			if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo))
 			{
-                MessageBoxHelper.ResetLicense(this.messageId);
+                MessageBoxHelper.ResetLicense(this.productID);
 			}
 		}
 
 		/// <summary>
-		/// Validating event handler for class ID text box.
+		/// Validating event handler for the activation key text box.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Event arguments.</param>
-		private void ClassIdTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void ActivationKeyTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// trim off extraneous space chars
-			this.classIdTextBox.Text = this.classIdTextBox.Text.Trim();
+			this.activationKeyTextBox.Text = this.activationKeyTextBox.Text.Trim();
 			//check for junk
-			string s = this.classIdTextBox.Text;
+			string s = this.activationKeyTextBox.Text;
 			foreach (char c in s)
 			{
 				// Trimming runs first, so outer spaces are removed rather than rejected. Inner
