@@ -355,18 +355,18 @@ namespace ZalriDor
 				string sRes = ts.ActivationKey;
 				if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 				{
-					FB f = new FB();
+					EnterActivationKeyForm f = new EnterActivationKeyForm();
 					f.DialogIcon = WinIcon;
-					f.FirstName = string.Empty;
-					f.LastName = string.Empty;
+					f.UserName = string.Empty;
+					f.Company = string.Empty;
 					f.Email = string.Empty;
-					f.BirthYear = 0;
-					f.ClassId = sRes;
-					f.AllowAlternate = false;
+					f.Authorizations = 0;
+					f.ActivationKey = sRes;
+					f.AllowOfflineActivation = false;
 					f.Text = f.Text + StringTable.Get( 8418 ) + sProductName;
 					if ( DialogResult.OK == f.ShowDialog() )
 					{
-						sRes = f.ClassId;
+						sRes = f.ActivationKey;
 					}
 				}
 				if ( sRes.Length > 0 && sRes != StringTable.Get( 8425 ) )
@@ -415,18 +415,18 @@ namespace ZalriDor
 			string sRes = f.ActivationKey;
 			if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 			{
-				FB f2 = new FB();
+				EnterActivationKeyForm f2 = new EnterActivationKeyForm();
 				f2.DialogIcon = WinIcon;
-				f2.FirstName = string.Empty;
-				f2.LastName = string.Empty;
+				f2.UserName = string.Empty;
+				f2.Company = string.Empty;
 				f2.Email = string.Empty;
-				f2.BirthYear = 0;
-				f2.ClassId = sRes;
-				f2.AllowAlternate = false;
+				f2.Authorizations = 0;
+				f2.ActivationKey = sRes;
+				f2.AllowOfflineActivation = false;
 				f2.Text = f2.Text + StringTable.Get( 8418 ) + sProductName;
 				if ( DialogResult.OK == f2.ShowDialog() )
 				{
-					sRes = f2.ClassId;
+					sRes = f2.ActivationKey;
 				}
 			}
 			if ( sRes.Length > 0 )
@@ -766,33 +766,33 @@ namespace ZalriDor
 			DlgConnect cf = new DlgConnect();
 			try
 			{
-				FB pp = new FB();
+				EnterActivationKeyForm pp = new EnterActivationKeyForm();
 				pp.DialogIcon = WinIcon;
-				pp.FirstName = sName;
-				pp.LastName = sCompany;
+				pp.UserName = sName;
+				pp.Company = sCompany;
 				pp.Email = sEmail;
-				pp.BirthYear = iAuthorizations;
-				pp.ClassId = sActivationKey;
+				pp.Authorizations = iAuthorizations;
+				pp.ActivationKey = sActivationKey;
 				pp.Text = pp.Text + StringTable.Get( 8418 ) + sProductName;
 				if ( DialogResult.OK == pp.ShowDialog() )
 				{
-					if ( pp.ClassId.Length > 0 )
+					if ( pp.ActivationKey.Length > 0 )
 					{
-						sActivationKey = pp.ClassId;
-						if ( !ValidateKeyCode( iProductId, pp.ClassId ) )
+						sActivationKey = pp.ActivationKey;
+						if ( !ValidateKeyCode( iProductId, pp.ActivationKey ) )
 						{
 							throw new Exception( CheckResString( StringTable.Get( 1436 ) ) );
 						}
 					}
-					sName = pp.FirstName;
-					sCompany = pp.LastName;
+					sName = pp.UserName;
+					sCompany = pp.Company;
 					sEmail = pp.Email;
-					iAuthorizations = pp.BirthYear;
-					if ( pp.AlternateChosen || !IsOnLine() )
+					iAuthorizations = pp.Authorizations;
+					if ( pp.OfflineActivationChosen || !IsOnLine() )
 					{
-						if ( pp.AlternateChosen )
+						if ( pp.OfflineActivationChosen )
 						{
-							bOfflineActivated = ActivateOffline( iProductId, sPackageName, sName, sCompany, sEmail, pp.ClassId, out sMessage );
+							bOfflineActivated = ActivateOffline( iProductId, sPackageName, sName, sCompany, sEmail, pp.ActivationKey, out sMessage );
 						}
 						else
 						{
@@ -807,13 +807,13 @@ namespace ZalriDor
 						string sRequest;
 						try
 						{
-							UploadUserInfo( iProductId, pp.FirstName, pp.LastName, pp.Email, pp.BirthYear );
+							UploadUserInfo( iProductId, pp.UserName, pp.Company, pp.Email, pp.Authorizations );
 						}
 						catch ( Exception e )
 						{
 							InfoLog( StringTable.Get( 3322 ), StringTable.Get( 9078 ) + Environment.NewLine + e.Message, iProductId );
 						}
-						if ( pp.ClassId.Length == 0 )
+						if ( pp.ActivationKey.Length == 0 )
 						{
 							try
 							{
@@ -829,7 +829,7 @@ namespace ZalriDor
 						{
 							try
 							{
-								sRequest = NB.OA( iProductId, sPackageName, pp.ClassId,
+								sRequest = NB.OA( iProductId, sPackageName, pp.ActivationKey,
 									string.Empty, string.Empty, string.Empty, false, false, out sSignature );
 							}
 							catch

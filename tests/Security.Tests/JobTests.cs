@@ -23,7 +23,7 @@ public class JobTests
 		List<string> shown = DialogCloser.Run(() =>
 			result = MessageBoxHelper.DoTrialandRegisterCheck(ProductId, "1.0", "Example", "Example Licence", true, null));
 		Assert.False(result);
-		Assert.Equal(new[] { "FB", "DlgTrialConnect" }, shown);
+		Assert.Equal(new[] { "EnterActivationKeyForm", "DlgTrialConnect" }, shown);
 	}
 
 	[Fact]

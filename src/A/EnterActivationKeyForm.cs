@@ -8,9 +8,9 @@ using System.Web;
 namespace A
 {
 	/// <summary>
-	/// Dialog for entering the details of a new user account.
+	/// Dialog for entering the user's details and an activation key.
 	/// </summary>
-	public class FB : Form
+	public class EnterActivationKeyForm : Form
 	{
 		/// <summary>
 		/// The Uri used to view the terms.
@@ -18,40 +18,40 @@ namespace A
 		private string termsUrl;
 
 		/// <summary>
-		/// Set true if the alternate link is selected.
+		/// Set true if the offline activation link is selected.
 		/// </summary>
-		private bool alternateChosen;
+		private bool offlineActivationChosen;
 
 		private System.Windows.Forms.Button okButton;
 		private System.Windows.Forms.Label emailLabel;
 		private System.Windows.Forms.TextBox emailTextBox;
 		private System.Windows.Forms.Label noteLabel;
-		private System.Windows.Forms.TextBox firstNameTextBox;
-		private System.Windows.Forms.TextBox lastNameTextBox;
-		private System.Windows.Forms.Label firstNameLabel;
-		private System.Windows.Forms.Label lastNameLabel;
+		private System.Windows.Forms.TextBox userNameTextBox;
+		private System.Windows.Forms.TextBox companyTextBox;
+		private System.Windows.Forms.Label userNameLabel;
+		private System.Windows.Forms.Label companyLabel;
 		private System.Windows.Forms.Label helpLabel;
-		private System.Windows.Forms.Label birthYearLabel;
-		private System.Windows.Forms.TextBox birthYearTextBox;
+		private System.Windows.Forms.Label authorizationsLabel;
+		private System.Windows.Forms.TextBox authorizationsTextBox;
 		private System.Windows.Forms.LinkLabel termsLink;
-		private System.Windows.Forms.LinkLabel alternateLink;
-		private System.Windows.Forms.TextBox classIdTextBox;
+		private System.Windows.Forms.LinkLabel offlineActivationLink;
+		private System.Windows.Forms.TextBox activationKeyTextBox;
 		private System.Windows.Forms.GroupBox separatorGroupBox;
 		private System.Windows.Forms.Label accountHelpLabel;
-		private System.Windows.Forms.CheckBox classIdCheckBox;
-		private System.Windows.Forms.Label classIdLabel;
+		private System.Windows.Forms.CheckBox activationKeyCheckBox;
+		private System.Windows.Forms.Label activationKeyLabel;
 		private System.Windows.Forms.PictureBox logoPictureBox;
 
 		private System.ComponentModel.Container components;
 
-		public FB()
+		public EnterActivationKeyForm()
 		{
 			termsUrl = StringTable.Get(17927);
 			// Controls exist only after this call. CheckedChanged does not fire for the designer's
-			// initial value, so the class code fields are synced by hand below.
+			// initial value, so the activation key fields are synced by hand below.
 			InitializeComponent();
-			classIdLabel.Enabled = classIdCheckBox.Checked;
-			classIdTextBox.Enabled = classIdCheckBox.Checked;
+			activationKeyLabel.Enabled = activationKeyCheckBox.Checked;
+			activationKeyTextBox.Enabled = activationKeyCheckBox.Checked;
 		}
 
 		/// <summary>
@@ -80,39 +80,39 @@ namespace A
 			}
 		}
 
-		public string FirstName
+		public string UserName
 		{
 			get
 			{
-				return this.firstNameTextBox.Text;
+				return this.userNameTextBox.Text;
 			}
 			set
 			{
-				this.firstNameTextBox.Text = value;
+				this.userNameTextBox.Text = value;
 			}
 		}
 
-		public string LastName
+		public string Company
 		{
 			get
 			{
-				return this.lastNameTextBox.Text;
+				return this.companyTextBox.Text;
 			}
 			set
 			{
-				this.lastNameTextBox.Text = value;
+				this.companyTextBox.Text = value;
 			}
 		}
 
-		public string ClassId
+		public string ActivationKey
 		{
 			get
 			{
 				// With the box unchecked the code is reported empty even if text remains in the
 				// field.
-				if (this.classIdCheckBox.Checked)
+				if (this.activationKeyCheckBox.Checked)
 				{
-					return this.classIdTextBox.Text;
+					return this.activationKeyTextBox.Text;
 				}
 				else
 				{
@@ -121,67 +121,67 @@ namespace A
 			}
 			set
 			{
-				this.classIdTextBox.Text = value;
+				this.activationKeyTextBox.Text = value;
 				// Any non-empty code ticks the box. Enabled is also set directly, because
 				// CheckedChanged fires only when Checked actually changes.
-				this.classIdCheckBox.Checked = this.classIdTextBox.Text.Length > 0;
-				this.classIdLabel.Enabled = this.classIdCheckBox.Checked;
-				this.classIdTextBox.Enabled = this.classIdCheckBox.Checked;
+				this.activationKeyCheckBox.Checked = this.activationKeyTextBox.Text.Length > 0;
+				this.activationKeyLabel.Enabled = this.activationKeyCheckBox.Checked;
+				this.activationKeyTextBox.Enabled = this.activationKeyCheckBox.Checked;
 			}
 		}
 
-		public int BirthYear
+		public int Authorizations
 		{
 			get
 			{
-				int year = 0;
+				int authorizations = 0;
 				// Empty text, a non-number or an out-of-range value all give 0. For example,
-				// "1985" gives 1985, while "99999999999" overflows int and gives 0. Unicode digits
+				// "25" gives 25, while "99999999999" overflows int and gives 0. Unicode digits
 				// that pass the Validating check but that int.Parse rejects also give 0.
-				if (this.birthYearTextBox.Text.Length > 0)
+				if (this.authorizationsTextBox.Text.Length > 0)
 				{
 					try
 					{
-						year = int.Parse(this.birthYearTextBox.Text);
+						authorizations = int.Parse(this.authorizationsTextBox.Text);
 					}
 					catch
 					{
-						year = 0;
+						authorizations = 0;
 					}
 				}
-				return year;
+				return authorizations;
 			}
 			set
 			{
 				// 0 clears the box, matching the getter's 0 for an empty field.
 				if (value != 0)
 				{
-					this.birthYearTextBox.Text = value.ToString();
+					this.authorizationsTextBox.Text = value.ToString();
 				}
 				else
 				{
-					this.birthYearTextBox.Text = string.Empty;
+					this.authorizationsTextBox.Text = string.Empty;
 				}
 			}
 		}
 
-		public bool AllowAlternate
+		public bool AllowOfflineActivation
 		{
 			set
 			{
 				// This only hides the link. Passing true does not show it again.
 				if (!value)
 				{
-					this.alternateLink.Visible = false;
+					this.offlineActivationLink.Visible = false;
 				}
 			}
 		}
 
-		public bool AlternateChosen
+		public bool OfflineActivationChosen
 		{
 			get
 			{
-				return this.alternateChosen;
+				return this.offlineActivationChosen;
 			}
 		}
 
@@ -207,25 +207,25 @@ namespace A
 		/// </summary>
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FB));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EnterActivationKeyForm));
 			this.okButton = new System.Windows.Forms.Button();
 			this.emailLabel = new System.Windows.Forms.Label();
 			this.emailTextBox = new System.Windows.Forms.TextBox();
 			this.noteLabel = new System.Windows.Forms.Label();
-			this.firstNameTextBox = new System.Windows.Forms.TextBox();
-			this.lastNameTextBox = new System.Windows.Forms.TextBox();
-			this.firstNameLabel = new System.Windows.Forms.Label();
-			this.lastNameLabel = new System.Windows.Forms.Label();
+			this.userNameTextBox = new System.Windows.Forms.TextBox();
+			this.companyTextBox = new System.Windows.Forms.TextBox();
+			this.userNameLabel = new System.Windows.Forms.Label();
+			this.companyLabel = new System.Windows.Forms.Label();
 			this.helpLabel = new System.Windows.Forms.Label();
-			this.birthYearTextBox = new System.Windows.Forms.TextBox();
-			this.birthYearLabel = new System.Windows.Forms.Label();
+			this.authorizationsTextBox = new System.Windows.Forms.TextBox();
+			this.authorizationsLabel = new System.Windows.Forms.Label();
 			this.termsLink = new System.Windows.Forms.LinkLabel();
-			this.alternateLink = new System.Windows.Forms.LinkLabel();
-			this.classIdTextBox = new System.Windows.Forms.TextBox();
-			this.classIdLabel = new System.Windows.Forms.Label();
+			this.offlineActivationLink = new System.Windows.Forms.LinkLabel();
+			this.activationKeyTextBox = new System.Windows.Forms.TextBox();
+			this.activationKeyLabel = new System.Windows.Forms.Label();
 			this.separatorGroupBox = new System.Windows.Forms.GroupBox();
 			this.accountHelpLabel = new System.Windows.Forms.Label();
-			this.classIdCheckBox = new System.Windows.Forms.CheckBox();
+			this.activationKeyCheckBox = new System.Windows.Forms.CheckBox();
 			this.logoPictureBox = new System.Windows.Forms.PictureBox();
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
 			this.SuspendLayout();
@@ -247,33 +247,33 @@ namespace A
 			this.noteLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.noteLabel.Name = StringTable.Get(489);
 
-			resources.ApplyResources(this.firstNameTextBox, StringTable.Get(17589));
-			this.firstNameTextBox.Name = StringTable.Get(17589);
-			this.firstNameTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.FirstNameTextBox_Validating);
+			resources.ApplyResources(this.userNameTextBox, StringTable.Get(17589));
+			this.userNameTextBox.Name = StringTable.Get(17589);
+			this.userNameTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.UserNameTextBox_Validating);
 
-			resources.ApplyResources(this.lastNameTextBox, StringTable.Get(17606));
-			this.lastNameTextBox.Name = StringTable.Get(17606);
-			this.lastNameTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.LastNameTextBox_Validating);
+			resources.ApplyResources(this.companyTextBox, StringTable.Get(17606));
+			this.companyTextBox.Name = StringTable.Get(17606);
+			this.companyTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.CompanyTextBox_Validating);
 
-			resources.ApplyResources(this.firstNameLabel, StringTable.Get(17621));
-			this.firstNameLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.firstNameLabel.Name = StringTable.Get(17621);
+			resources.ApplyResources(this.userNameLabel, StringTable.Get(17621));
+			this.userNameLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.userNameLabel.Name = StringTable.Get(17621);
 
-			resources.ApplyResources(this.lastNameLabel, StringTable.Get(17634));
-			this.lastNameLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.lastNameLabel.Name = StringTable.Get(17634);
+			resources.ApplyResources(this.companyLabel, StringTable.Get(17634));
+			this.companyLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.companyLabel.Name = StringTable.Get(17634);
 
 			resources.ApplyResources(this.helpLabel, StringTable.Get(17647));
 			this.helpLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.helpLabel.Name = StringTable.Get(17647);
 
-			resources.ApplyResources(this.birthYearTextBox, StringTable.Get(17660));
-			this.birthYearTextBox.Name = StringTable.Get(17660);
-			this.birthYearTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.BirthYearTextBox_Validating);
+			resources.ApplyResources(this.authorizationsTextBox, StringTable.Get(17660));
+			this.authorizationsTextBox.Name = StringTable.Get(17660);
+			this.authorizationsTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.AuthorizationsTextBox_Validating);
 
-			resources.ApplyResources(this.birthYearLabel, StringTable.Get(17673));
-			this.birthYearLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.birthYearLabel.Name = StringTable.Get(17673);
+			resources.ApplyResources(this.authorizationsLabel, StringTable.Get(17673));
+			this.authorizationsLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.authorizationsLabel.Name = StringTable.Get(17673);
 
 			resources.ApplyResources(this.termsLink, StringTable.Get(17686));
 			this.termsLink.FlatStyle = System.Windows.Forms.FlatStyle.System;
@@ -282,20 +282,20 @@ namespace A
 			this.termsLink.TabStop = true;
 			this.termsLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.TermsLink_LinkClicked);
 
-			resources.ApplyResources(this.alternateLink, StringTable.Get(17443));
-			this.alternateLink.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.alternateLink.LinkColor = System.Drawing.SystemColors.InfoText;
-			this.alternateLink.Name = StringTable.Get(17443);
-			this.alternateLink.TabStop = true;
-			this.alternateLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.AlternateLink_LinkClicked);
+			resources.ApplyResources(this.offlineActivationLink, StringTable.Get(17443));
+			this.offlineActivationLink.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.offlineActivationLink.LinkColor = System.Drawing.SystemColors.InfoText;
+			this.offlineActivationLink.Name = StringTable.Get(17443);
+			this.offlineActivationLink.TabStop = true;
+			this.offlineActivationLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OfflineActivationLink_LinkClicked);
 
-			resources.ApplyResources(this.classIdTextBox, StringTable.Get(17709));
-			this.classIdTextBox.Name = StringTable.Get(17709);
-			this.classIdTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ClassIdTextBox_Validating);
+			resources.ApplyResources(this.activationKeyTextBox, StringTable.Get(17709));
+			this.activationKeyTextBox.Name = StringTable.Get(17709);
+			this.activationKeyTextBox.Validating += new System.ComponentModel.CancelEventHandler(this.ActivationKeyTextBox_Validating);
 
-			resources.ApplyResources(this.classIdLabel, StringTable.Get(17742));
-			this.classIdLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.classIdLabel.Name = StringTable.Get(17742);
+			resources.ApplyResources(this.activationKeyLabel, StringTable.Get(17742));
+			this.activationKeyLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.activationKeyLabel.Name = StringTable.Get(17742);
 
 			resources.ApplyResources(this.separatorGroupBox, StringTable.Get(590));
 			this.separatorGroupBox.Name = StringTable.Get(590);
@@ -305,9 +305,9 @@ namespace A
 			this.accountHelpLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.accountHelpLabel.Name = StringTable.Get(375);
 
-			resources.ApplyResources(this.classIdCheckBox, StringTable.Get(17755));
-			this.classIdCheckBox.Name = StringTable.Get(17755);
-			this.classIdCheckBox.CheckedChanged += new System.EventHandler(this.ClassIdCheckBox_CheckedChanged);
+			resources.ApplyResources(this.activationKeyCheckBox, StringTable.Get(17755));
+			this.activationKeyCheckBox.Name = StringTable.Get(17755);
+			this.activationKeyCheckBox.CheckedChanged += new System.EventHandler(this.ActivationKeyCheckBox_CheckedChanged);
 
 			resources.ApplyResources(this.logoPictureBox, StringTable.Get(17501));
 			this.logoPictureBox.Image = AppResources.BeeLogo48_48;
@@ -319,21 +319,21 @@ namespace A
 			this.BackColor = System.Drawing.SystemColors.Control;
 			this.ControlBox = false;
 			this.Controls.Add(this.logoPictureBox);
-			this.Controls.Add(this.classIdCheckBox);
+			this.Controls.Add(this.activationKeyCheckBox);
 			this.Controls.Add(this.accountHelpLabel);
 			this.Controls.Add(this.separatorGroupBox);
-			this.Controls.Add(this.classIdLabel);
-			this.Controls.Add(this.classIdTextBox);
-			this.Controls.Add(this.birthYearTextBox);
-			this.Controls.Add(this.lastNameTextBox);
-			this.Controls.Add(this.firstNameTextBox);
+			this.Controls.Add(this.activationKeyLabel);
+			this.Controls.Add(this.activationKeyTextBox);
+			this.Controls.Add(this.authorizationsTextBox);
+			this.Controls.Add(this.companyTextBox);
+			this.Controls.Add(this.userNameTextBox);
 			this.Controls.Add(this.emailTextBox);
-			this.Controls.Add(this.alternateLink);
+			this.Controls.Add(this.offlineActivationLink);
 			this.Controls.Add(this.termsLink);
-			this.Controls.Add(this.birthYearLabel);
+			this.Controls.Add(this.authorizationsLabel);
 			this.Controls.Add(this.helpLabel);
-			this.Controls.Add(this.lastNameLabel);
-			this.Controls.Add(this.firstNameLabel);
+			this.Controls.Add(this.companyLabel);
+			this.Controls.Add(this.userNameLabel);
 			this.Controls.Add(this.noteLabel);
 			this.Controls.Add(this.emailLabel);
 			this.Controls.Add(this.okButton);
@@ -341,7 +341,7 @@ namespace A
 			this.MaximizeBox = false;
 			this.Name = StringTable.Get(17774);
 			this.TopMost = true;
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.FB_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.EnterActivationKeyForm_Closing);
 			((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).EndInit();
 			this.ResumeLayout(false);
 			this.PerformLayout();
@@ -388,14 +388,14 @@ namespace A
 		}
 
 		/// <summary>
-		/// Event handler for first name textbox to make sure entered
+		/// Event handler for user name textbox to make sure entered
 		/// value is reasonably formatted.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Arguments.</param>
-		private void FirstNameTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void UserNameTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			e.Cancel = !this.IsAlphanumeric(this.firstNameTextBox.Text);
+			e.Cancel = !this.IsAlphanumeric(this.userNameTextBox.Text);
 			if (e.Cancel)
 			{
 				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1378)), MessageBoxHelper.CheckResString(StringTable.Get(1401)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
@@ -403,14 +403,14 @@ namespace A
 		}
 
 		/// <summary>
-		/// Event handler for last name textbox to make sure entered
+		/// Event handler for company textbox to make sure entered
 		/// value is reasonably formatted.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Arguments.</param>
-		private void LastNameTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void CompanyTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			e.Cancel = !this.IsAlphanumeric(this.lastNameTextBox.Text);
+			e.Cancel = !this.IsAlphanumeric(this.companyTextBox.Text);
 			if (e.Cancel)
 			{
 				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1461)), MessageBoxHelper.CheckResString(StringTable.Get(1484)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
@@ -418,20 +418,20 @@ namespace A
 		}
 
 		/// <summary>
-		/// Event handler for the year textbox to make sure entered
+		/// Event handler for the authorizations textbox to make sure entered
 		/// value consists of digits only.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Arguments.</param>
-		private void BirthYearTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void AuthorizationsTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			if (this.birthYearTextBox.Text.Length > 0)
+			if (this.authorizationsTextBox.Text.Length > 0)
 			{
-				string year = this.birthYearTextBox.Text;
-				// Only digits are allowed. An empty box passes and reads as 0 through BirthYear.
-				for (int i = 0; i < year.Length; ++i)
+				string text = this.authorizationsTextBox.Text;
+				// Only digits are allowed. An empty box passes and reads as 0 through Authorizations.
+				for (int i = 0; i < text.Length; ++i)
 				{
-					if (!char.IsDigit(year[i]))
+					if (!char.IsDigit(text[i]))
 					{
 						e.Cancel = true;
 					}
@@ -445,7 +445,7 @@ namespace A
 
 		/// <summary>
 		/// Checks whether str consists only of letters and digits.
-		/// Used for first and last name form elements.
+		/// Used for the user name and company form elements.
 		/// </summary>
 		/// <param name="str">The string to check.</param>
 		/// <returns>True if it passes the test.</returns>
@@ -463,7 +463,7 @@ namespace A
 			return true;
 		}
 
-		private void FB_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void EnterActivationKeyForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 		}
 
@@ -478,40 +478,40 @@ namespace A
 		}
 
 		/// <summary>
-		/// Enables the class ID fields when the checkbox is checked.
+		/// Enables the activation key fields when the checkbox is checked.
 		/// </summary>
-		private void ClassIdCheckBox_CheckedChanged(object sender, System.EventArgs e)
+		private void ActivationKeyCheckBox_CheckedChanged(object sender, System.EventArgs e)
 		{
-			this.classIdLabel.Enabled = this.classIdCheckBox.Checked;
-			this.classIdTextBox.Enabled = this.classIdCheckBox.Checked;
+			this.activationKeyLabel.Enabled = this.activationKeyCheckBox.Checked;
+			this.activationKeyTextBox.Enabled = this.activationKeyCheckBox.Checked;
 		}
 
 		/// <summary>
-		/// Stores that the alternate link was chosen and closes
+		/// Stores that the offline activation link was chosen and closes
 		/// the form with an OK result.
 		/// </summary>
-		private void AlternateLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+		private void OfflineActivationLink_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			// The flag is set before the result, so a caller seeing OK can tell this path from the
 			// OK button. The OK button's click checks are not run here.
-			this.alternateChosen = true;
+			this.offlineActivationChosen = true;
 			this.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.Close();
 		}
 
 		/// <summary>
-		/// Validating event handler for class id code text box.
+		/// Validating event handler for the activation key text box.
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Event arguments.</param>
-		private void ClassIdTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+		private void ActivationKeyTextBox_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// trim off extraneous space chars
-			this.classIdTextBox.Text = this.classIdTextBox.Text.Trim();
+			this.activationKeyTextBox.Text = this.activationKeyTextBox.Text.Trim();
 			//check for junk
-			string s = this.classIdTextBox.Text;
-			// Same rule as the class code dialog: trim first, then allow only letters, digits and
-			// dashes.
+			string s = this.activationKeyTextBox.Text;
+			// Same rule as the trial dialogs' key boxes: trim first, then allow only letters,
+			// digits and dashes.
 			foreach (char c in s)
 			{
 				if (!(Char.IsLetterOrDigit(c) || c == '-'))
@@ -525,16 +525,17 @@ namespace A
 
 		/// <summary>
 		/// OK button event handler.
-		/// Keeps the form open when the class code has a certain prefix
+		/// Keeps the form open when the activation key has a certain prefix
 		/// and the email is too short.
 		/// </summary>
 		private void OkButton_Click(object sender, System.EventArgs e)
 		{
-			if (this.ClassId.Length > 0)
+			if (this.ActivationKey.Length > 0)
 			{
-				// The email length rule applies only to codes with this prefix. It also applies
-				// only while the class code box is checked, since ClassId is empty otherwise.
-				if (this.ClassId.StartsWith(StringTable.Get(8409)))
+				// The email length rule applies only to keys with this prefix. It also applies
+				// only while the activation key box is checked, since ActivationKey is empty
+				// otherwise.
+				if (this.ActivationKey.StartsWith(StringTable.Get(8409)))
 				{
 					if (this.Email.Length < 4)
 					{
