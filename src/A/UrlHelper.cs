@@ -57,7 +57,7 @@ namespace A
             }
             if (info.UseEmbedded)
             {
-                DB form = new DB();
+                BuyForm form = new BuyForm();
                 form.Text = title;
                 form.setBuyWebInfo(info);
                 form.ShowDialog(owner);

@@ -296,7 +296,7 @@ namespace ZalriDor
 					pk.BrowserUrl = sBrowserUrl;
 					try
 					{
-						DB br = new DB();
+						BuyForm br = new BuyForm();
 						br.Text = sTitle;
 						br.setBuyWebInfo( pk );
 						DialogResult result = br.ShowDialog();

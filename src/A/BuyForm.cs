@@ -12,7 +12,7 @@ namespace A
 	/// Shows the embedded buy page. setBuyWebInfo must be called before the form loads, because
 	/// Load navigates to buyInfo.EmbeddedUrl.
 	/// </summary>
-	public class DB : System.Windows.Forms.Form
+	public class BuyForm : System.Windows.Forms.Form
 	{
         private System.Windows.Forms.Button buttonBack;
         private Microsoft.Toolkit.Forms.UI.Controls.WebView wbcWebUI;
@@ -23,7 +23,7 @@ namespace A
         private System.Windows.Forms.Button buttonBuy;
         private System.Windows.Forms.Button buttonRefresh;
         private BuyWebInfo buyInfo= null;
-        public DB()
+        public BuyForm()
         {
             InitializeComponent();
         }
@@ -54,7 +54,7 @@ namespace A
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DB));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BuyForm));
             this.buttonBack = new System.Windows.Forms.Button();
             this.wbcWebUI = new Microsoft.Toolkit.Forms.UI.Controls.WebView();
             this.buttonBuy = new System.Windows.Forms.Button();
@@ -87,7 +87,7 @@ namespace A
             this.buttonRefresh.UseVisualStyleBackColor = true;
             this.buttonRefresh.Click += new System.EventHandler(this.buttonRefresh_Click);
             // 
-            // DB
+            // BuyForm
             // 
             this.AcceptButton = this.buttonBack;
             resources.ApplyResources(this, "$this");
