@@ -22,7 +22,7 @@ namespace A
         private System.Windows.Forms.Button button5;
         private System.Windows.Forms.LinkLabel linkLabel1;
         private System.Windows.Forms.LinkLabel linkLabel2;
-        private int myFormID;
+        private int myProductID;
         private bool myisPermanentPassword = false;
 
 		/// <summary>
@@ -160,11 +160,11 @@ namespace A
 		}
 		#endregion
 
-        public int FormID
+        public int ProductID
         {
             set 
             {
-                this.myFormID = value;
+                this.myProductID = value;
             }
         }
         public string Title
@@ -218,7 +218,7 @@ namespace A
 
         private void myTitle_Click(object sender, System.EventArgs e)
         {
-            MessageBoxHelper.ShowMachineIdDialog(this.myFormID, this.myTitle.Text);
+            MessageBoxHelper.ShowMachineIdDialog(this.myProductID, this.myTitle.Text);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace A
         {
             if (DialogResult.Yes == MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1108)), MessageBoxHelper.CheckResString(StringTable.Get(1133)), MessageBoxButtons.YesNo)) 
             {
-                MessageBoxHelper.ResetLicense(this.myFormID);
+                MessageBoxHelper.ResetLicense(this.myProductID);
             }
         }
 

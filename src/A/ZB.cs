@@ -16,7 +16,7 @@ namespace A
 		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.Label infoLabel;
 		private System.Windows.Forms.TextBox errorTextBox;
-		private int messageId;
+		private int productID;
 
 		/// <summary>
 		/// Required designer variable.
@@ -51,7 +51,7 @@ namespace A
 			set
 			{
 				// Caption and label get the same text. TitleLabel_Click passes the label text on
-				// with messageId.
+				// with productID.
 				this.Text = value;
 				this.titleLabel.Text = value;
 			}
@@ -66,12 +66,12 @@ namespace A
 			}
 		}
 
-		public int MessageId
+		public int ProductID
 		{
 			set
 			{
 				// Stays 0 unless set before the title label is clicked.
-				this.messageId = value;
+				this.productID = value;
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace A
 
         private void TitleLabel_Click(object sender, System.EventArgs e)
         {
-			MessageBoxHelper.ShowMachineIdDialog(this.messageId, this.titleLabel.Text);
+			MessageBoxHelper.ShowMachineIdDialog(this.productID, this.titleLabel.Text);
         }
     }
 }
