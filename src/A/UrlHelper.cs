@@ -45,12 +45,12 @@ namespace A
         }
 
         /// <summary>
-        /// Shows the buy page that KB finds for the product: in the embedded buy form when it has
-        /// an embedded address, else in the browser.
+        /// Shows the buy page that WebInfoReader finds for the product: in the embedded buy form
+        /// when it has an embedded address, else in the browser.
         /// </summary>
         public static void ShowBuyPage(Form owner, string title, int productId, string helpKey)
         {
-            BuyWebInfo info = KB.getBuyWebInfo(productId, helpKey);
+            BuyWebInfo info = WebInfoReader.getBuyWebInfo(productId, helpKey);
             if (info == null)
             {
                 return;

@@ -8,9 +8,9 @@ namespace A
 	/// <summary>
 	/// Reads the purchase and announcement options from the server.
 	/// </summary>
-    public class KB
+    public class WebInfoReader
     {
-        public KB() { }
+        public WebInfoReader() { }
 
         private static System.String buyOptionUrl = "https://tm.zalridor.com:443/MainOptionBuy.jsp";
         private static System.String buyOptionFallbackUrl = "https://tm.zalridor.com:443/MainOptionBuy.jsp";
@@ -143,7 +143,7 @@ namespace A
                     // null still counts as success.
                     if (!readAnnounceInfo(apFormID, helpKey, iDays,  landingPage, announceUrl, out ret))
                     {
-                        bool b=readAnnounceInfo(apFormID, helpKey, iDays,  landingPage, announceFallbackUrl, out ret);
+                        readAnnounceInfo(apFormID, helpKey, iDays,  landingPage, announceFallbackUrl, out ret);
                     }
                 }
             }
