@@ -28,7 +28,7 @@ namespace ZalriDor
 		{
 		}
 
-		private const int ForceConnection = 10000;
+		private const int LongTimeout = 10000;
 
 		#region Resource string names
 		private const string IDS_TRIAL1 = "S_REMAINING_TIME";
@@ -854,7 +854,7 @@ namespace ZalriDor
 								InfoLog( StringTable.Get( 3322 ), StringTable.Get( 9219 ) + Environment.NewLine
 									+ e.Message, iProductId );
 							}
-							certrequest_.Timeout = ForceConnection;
+							certrequest_.Timeout = LongTimeout;
 							try
 							{
 								sCertificate = certrequest_.RequestCertificateSHA( sRequest, sSignature );
@@ -948,7 +948,7 @@ namespace ZalriDor
 			catch
 			{
 			}
-			av.Timeout = ForceConnection;
+			av.Timeout = LongTimeout;
 			try
 			{
 				av.UserAuthorizedInfoSHA( sData, ekey );
@@ -967,7 +967,7 @@ namespace ZalriDor
 				av = new ZalriDor.Security.com.zalridor.userinfo.UserInformation( sUrl );
 				try
 				{
-					av.Timeout = ForceConnection;
+					av.Timeout = LongTimeout;
 					av.UserAuthorizedInfoSHA( sData, ekey );
 				}
 				catch ( Exception e )
@@ -1001,7 +1001,7 @@ namespace ZalriDor
 			{
 				thr.Proxy.Credentials = CredentialCache.DefaultCredentials;
 			}
-			thr.Timeout = ForceConnection;
+			thr.Timeout = LongTimeout;
 			thr.InstallCurrentStateSHA( input, ekey );
 		}
 
@@ -1017,9 +1017,9 @@ namespace ZalriDor
 			DlgConnect uf = new DlgConnect();
 			try
 			{
-				string akUrl;
-				string iString2 = NB.AA( iProductId, sPackageName, out akUrl );
-				if ( iString2.Length > 0 )
+				string sSignature;
+				string sRequest = NB.AA( iProductId, sPackageName, out sSignature );
+				if ( sRequest.Length > 0 )
 				{
 					ZalriDor.Security.com.zalridor.certrequest.CertRequest certrequest_ = new ZalriDor.Security.com.zalridor.certrequest.CertRequest( UrlHelper.GetServiceUrl( iProductId ) );
 					uf.Show();
@@ -1028,9 +1028,9 @@ namespace ZalriDor
 					{
 						certrequest_.Proxy.Credentials = CredentialCache.DefaultCredentials;
 					}
-					certrequest_.Timeout = ForceConnection;
-					string sInput = certrequest_.RequestCertificateSHA( iString2, akUrl );
-					if ( NB.CA( iProductId, sInput, true, out sMessage ) )
+					certrequest_.Timeout = LongTimeout;
+					string sCertificate = certrequest_.RequestCertificateSHA( sRequest, sSignature );
+					if ( NB.CA( iProductId, sCertificate, true, out sMessage ) )
 					{
 						SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 						retval = SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status;
@@ -1059,10 +1059,10 @@ namespace ZalriDor
 				mbf.AppTitle = sProductName;
 				mbf.ErrorMsg = sMessage;
 				mbf.ProductID = iProductId;
-				int ithirty = (int)( iTrialMinutes / 60d / 24d );
-				int ihours = (int)( ( iTrialMinutes - ithirty * 24 * 60 ) / 60d );
-				int iminutes = iTrialMinutes - ithirty * 24 * 60 - ihours * 60;
-				string timeleft = string.Format( MessageBoxHelper.CheckResString( StringTable.Get( 2111 ) ), ithirty, ihours, iminutes );
+				int idays = (int)( iTrialMinutes / 60d / 24d );
+				int ihours = (int)( ( iTrialMinutes - idays * 24 * 60 ) / 60d );
+				int iminutes = iTrialMinutes - idays * 24 * 60 - ihours * 60;
+				string timeleft = string.Format( MessageBoxHelper.CheckResString( StringTable.Get( 2111 ) ), idays, ihours, iminutes );
 				mbf.DaysLeft = timeleft;
 				SubscriptionStatusInfo psSubscriptionResult = NB.CA( iProductId );
 				mbf.HasSerialNumber = psSubscriptionResult.ActivationKey.Length > 0;
@@ -1085,7 +1085,7 @@ namespace ZalriDor
 						{
 							if ( DialogResult.Yes == result )
 							{
-								ShowTrialMessageBox( iProductId, sPackageName, sProductName, ithirty, sLicenseName, false, null );
+								ShowTrialMessageBox( iProductId, sPackageName, sProductName, idays, sLicenseName, false, null );
 								psSubscriptionResult = NB.CA( iProductId );
 								suc = SubscriptionStatus.IDS_UNLOCKED == psSubscriptionResult.Status;
 								result = DialogResult.Cancel;
@@ -1298,7 +1298,7 @@ namespace ZalriDor
 					{
 						st.Proxy.Credentials = CredentialCache.DefaultCredentials;
 					}
-					st.Timeout = ForceConnection;
+					st.Timeout = LongTimeout;
 					XmlDocument xd = new XmlDocument();
 					xd.LoadXml( StringTable.Get( 16072 ) );
 					XmlElement xe = xd.DocumentElement;
@@ -1363,7 +1363,7 @@ namespace ZalriDor
 						{
 							st.Proxy.Credentials = CredentialCache.DefaultCredentials;
 						}
-						st.Timeout = ForceConnection;
+						st.Timeout = LongTimeout;
 						XmlDocument xd = new XmlDocument();
 						xd.LoadXml( StringTable.Get( 16154 ) );
 						XmlElement xe = xd.DocumentElement;
