@@ -383,7 +383,7 @@ namespace A
 			}
 			if (e.Cancel)
 			{
-				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1308)), MessageBoxHelper.CheckResString(StringTable.Get(1337)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1308)), MessageBoxHelper.CheckResString(StringTable.Get(1337)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -439,7 +439,7 @@ namespace A
 			}
 			if (e.Cancel)
 			{
-				System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1246)), MessageBoxHelper.CheckResString(StringTable.Get(1271)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+				System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(1246)), MessageBoxHelper.CheckResString(StringTable.Get(1271)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -516,7 +516,7 @@ namespace A
 			{
 				if (!(Char.IsLetterOrDigit(c) || c == '-'))
 				{
-					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					e.Cancel = true;
 					break;
 				}

@@ -288,7 +288,7 @@ namespace A
 				// keep focus in the box. An empty code passes.
 				if (!(Char.IsLetterOrDigit(c) || c == '-'))
 				{
-					System.Windows.Forms.DialogResult res = System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+					System.Windows.Forms.MessageBox.Show(MessageBoxHelper.CheckResString(StringTable.Get(927)), MessageBoxHelper.CheckResString(StringTable.Get(969)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					e.Cancel = true;
 					// One bad character is enough, and stopping here shows the warning only once.
 					break;

@@ -280,7 +280,7 @@ namespace A
                 UrlHelper.ShowBuyPage(this, this.myTitle.Text, this.myProductID, this.myHelpKey);
                 return;
             }
-            DialogResult result = MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(this, MessageBoxHelper.CheckResString(StringTable.Get(1938)), MessageBoxHelper.CheckResString(StringTable.Get(1961)), MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         private void myTitle_Click(object sender, System.EventArgs e)

@@ -86,7 +86,7 @@ namespace ZalriDor
 				string path = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ), StringTable.Get( 3736 ) );
 				if( !Directory.Exists( path ) )
 				{
-					DirectoryInfo di = Directory.CreateDirectory( path );
+					Directory.CreateDirectory( path );
 				}
 				sw = File.AppendText( Path.Combine( path, pcPackageLoc + StringTable.Get( 6954 ) + iProductId ) );
 				sw.WriteLine( StringTable.Get( 8187 ), sEventName, DateTime.UtcNow.ToString() );
@@ -299,7 +299,7 @@ namespace ZalriDor
 						BuyForm br = new BuyForm();
 						br.Text = sTitle;
 						br.setBuyWebInfo( pk );
-						DialogResult result = br.ShowDialog();
+						br.ShowDialog();
 					}
 					catch
 					{
@@ -351,7 +351,7 @@ namespace ZalriDor
 			bool bShowAgain = true;
 			while ( bShowAgain )
 			{
-				DialogResult dr1 = ts.ShowDialog();
+				ts.ShowDialog();
 				string sRes = ts.ActivationKey;
 				if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 				{
@@ -411,7 +411,7 @@ namespace ZalriDor
 			f.ProductID = iProductId;
 			f.HelpKey = sPackageName;
 			f.UseAlternateDescription = bForceCBCheck;
-			DialogResult Result1 = f.ShowDialog();
+			f.ShowDialog();
 			string sRes = f.ActivationKey;
 			if ( sRes.StartsWith( StringTable.Get( 8409 ) ) )
 			{
@@ -449,8 +449,7 @@ namespace ZalriDor
 				{
 					msg = MessageBoxHelper.CheckResString( StringTable.Get( 1170 ) );
 				}
-				DialogResult result =
-					MessageBox.Show( msg, leftTextTitle,
+				MessageBox.Show( msg, leftTextTitle,
 					MessageBoxButtons.OK,
 					MessageBoxIcon.Asterisk );
 			}
@@ -467,7 +466,7 @@ namespace ZalriDor
 			} catch ( Exception ee ) {
 				uf2.MachineInfoText = StringTable.Get( 8434 ) + ee.Message;
 			}
-			DialogResult result = uf2.ShowDialog();
+			uf2.ShowDialog();
 		}
 
 		public static void StartUpSubscriptionManager( int iProductId, int iAuthorizations )
@@ -504,7 +503,7 @@ namespace ZalriDor
 								RegistryKey commandKey = Registry.LocalMachine.OpenSubKey( StringTable.Get( 8700 ) + sProgId + StringTable.Get( 8735 ), false );
 								if ( commandKey != null )
 								{
-									sPath = commandKey.GetValue( (string)null ).ToString();
+									sPath = commandKey.GetValue( null ).ToString();
 								}
 							}
 						}
@@ -520,11 +519,11 @@ namespace ZalriDor
 					key = Registry.ClassesRoot.OpenSubKey( StringTable.Get( 8861 ), false );
 					if ( key != null )
 					{
-						sPath = key.GetValue( (string)null ).ToString().ToLower().Replace( StringTable.Get( 8908 ), "" );
+						sPath = key.GetValue( null ).ToString().ToLower().Replace( StringTable.Get( 8908 ), "" );
 						if ( -1 == sPath.IndexOf( StringTable.Get( 8911 ) ) )
 						{
 							key = Registry.LocalMachine.OpenSubKey( StringTable.Get( 8920 ), false );
-							sPath = key.GetValue( (string)null ).ToString();
+							sPath = key.GetValue( null ).ToString();
 						}
 						if ( sPath.IndexOf( StringTable.Get( 8911 ) ) >= 0 )
 						{
@@ -553,7 +552,7 @@ namespace ZalriDor
 					if ( -1 == sPath.IndexOf( StringTable.Get( 8911 ) ) )
 					{
 						key = Registry.LocalMachine.OpenSubKey( StringTable.Get( 8920 ), false );
-						sPath = key.GetValue( (string)null ).ToString().ToLower().Replace( StringTable.Get( 8908 ), "" );
+						sPath = key.GetValue( null ).ToString().ToLower().Replace( StringTable.Get( 8908 ), "" );
 					}
 					if ( sPath.IndexOf( StringTable.Get( 8911 ) ) >= 0 )
 					{
@@ -657,7 +656,7 @@ namespace ZalriDor
 				p.bIsBuyKey = true;
 				p.sActivationKey = sActivationKey;
 			}
-			DialogResult dr = p.ShowDialog();
+			p.ShowDialog();
 			if ( p.bHasUnlockCode )
 			{
 				if ( ValidateKeyV2( p.sUnlockCode, iProductId, out sMessage ) )
@@ -700,7 +699,7 @@ namespace ZalriDor
 
 				ManualDlg uf = new ManualDlg();
 				uf.Code = sFree;
-				DialogResult result = uf.ShowDialog();
+				uf.ShowDialog();
 				if ( uf.ActivateCode.Length > 10 )
 				{
 					if ( ValidateKeyV2( uf.ActivateCode, iProductId, out sMessage ) )

@@ -29,7 +29,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 				MessageBoxHelper.ShowUrl(this, m_strBuyNowURL);
 			else
 			{
-				DialogResult dResult = MessageBox.Show(this, MessageBoxHelper.CheckResString("STR_MSG_BUYNOW_NONET") ,
+				MessageBox.Show(this, MessageBoxHelper.CheckResString("STR_MSG_BUYNOW_NONET") ,
 					MessageBoxHelper.CheckResString("STR_MSG_BUYNOW_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
@@ -263,7 +263,7 @@ namespace ZalriDor.Security.Client.Helpers.Dialogs
 				if (Char.IsLetterOrDigit(c) == false)
 					if ('-'!= c)
 					{
-						DialogResult dResult = MessageBox.Show(MessageBoxHelper.CheckResString("STR_INVALID_KEY_FORMAT"), 
+						MessageBox.Show(MessageBoxHelper.CheckResString("STR_INVALID_KEY_FORMAT"), 
 							MessageBoxHelper.CheckResString("STR_INVALID_KEY_CAPTION"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						e.Cancel = true;
 						return;
